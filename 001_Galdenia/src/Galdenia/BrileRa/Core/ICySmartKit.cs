@@ -1,0 +1,10 @@
+namespace Galdenia.BrileRa.Core
+{
+    /// <summary>
+    /// Optional capability a product may implement beside ICyInstProd.
+    /// </summary>
+    public interface ICySmartKit
+    {
+        bool CySmartKitInfoXml { get; }
+    }
+}
