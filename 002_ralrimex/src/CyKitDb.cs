@@ -171,7 +171,7 @@ namespace ralrimex
             m_mandatory = true;
             m_prereqVersion = new Version();
             m_installerVersion = new Version();
-            m_state = CyPrerequisiteState.ACTIVE;
+            m_state = CyPrerequisiteState.NOT_INSTALLED;
             ComputeInstallPath();
             m_preqList = new List<string>();
             // Prerequisite product IDs. CheckForSmallSinglePackage prunes this list in this order
@@ -181,7 +181,7 @@ namespace ralrimex
             m_preqList.Add("276");
             m_uninstallIdList = new List<string>();
             //we need to make sure the corresponding prereqs exist before proceeding
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.BrileRa_SINGLE)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.SINGLE_PACKAGE)
             {
                 CheckForSmallSinglePackage();
             }
@@ -454,7 +454,7 @@ namespace ralrimex
             // Post-install steps for the creator product run only when it was not already
             // installed. CreatorProduct is static, so the last OptimizeOnFinish call on any
             // instance decides this.
-            if ((null != CreatorProduct) && (CreatorProduct.State != CyPrerequisiteState.PREINSTALLED))
+            if ((null != CreatorProduct) && (CreatorProduct.State != CyPrerequisiteState.INSTALLED))
             {                    
                 postinstallfunction.NGenScript(false, CreatorProduct.ProductInstallPath);
                 postinstallfunction.HandleCreatorToolsIni(true, CreatorProduct.ProductInstallPath);
@@ -598,7 +598,7 @@ namespace ralrimex
             return (@"CY8CKIT-149 PSoC 4100S Plus Prototyping Kit.ico");
         }
         private void UpdateSetupPath(){
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.BrileRa_FULL)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.CD)
             {
                 // For a full package the setup sits two levels above the catalog, under a CDPATH
                 // folder. For example, "M\a\<catalog>" gives "M\<CDPATH>\CY8CKIT149Setup.exe".

@@ -350,7 +350,7 @@ namespace ralrimex
             m_mandatory = true;
             m_prereqVersion = new System.Version();
             m_installerVersion = new System.Version();
-            m_state = CyPrerequisiteState.INITIAL;
+            m_state = CyPrerequisiteState.NOT_INSTALLED;
             // Must precede ComputeFileDownloadPath below, which derives the download folder from
             // m_installPath.
             ComputeInstallPath();
@@ -366,7 +366,7 @@ namespace ralrimex
             m_uninstallIdList.Add("4");
             m_uninstallIdList.Add("5");
 
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.SingleInstaller)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.SINGLE_PACKAGE)
             {
                 // Relies on m_preqList being created above and on m_currentMirror set by the
                 // mirror step.
@@ -694,7 +694,7 @@ namespace ralrimex
             // catalog, e.g. "D:\kit\Programmer\0_install_catalog_v3.xml" gives "D:\kit\PSoC
             // Programmer\PSoCProgrammerSetup.exe". Otherwise setup sits next to the catalog, so
             // only the file name is swapped; this works for URLs as well.
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.MultiInstaller)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.CD)
             {
                 string rootofWeb = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(m_currentMirror)), CDPATH);
                 m_setupPath = Path.Combine(rootofWeb, SETUP);

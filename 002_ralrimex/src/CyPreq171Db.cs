@@ -483,7 +483,7 @@ namespace ralrimex
             m_mandatory = true;
             m_prereqVersion = new Version();
             m_installerVersion = new Version();
-            m_state = CyPrerequisiteState.Installed;
+            m_state = CyPrerequisiteState.NOT_INSTALLED;
             // Must run before ComputeFileDownloadPath, which derives the download folder from
             // m_installPath.
             ComputeInstallPath();
@@ -493,7 +493,7 @@ namespace ralrimex
             // HandleUninstallSequence.
             m_uninstallIdList.Add("0");
             // Runs after m_preqList is created, because it iterates and then replaces that list.
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.SMALL_SINGLE_PACKAGE)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.SINGLE_PACKAGE)
             {
                 CheckForSmallSinglePackage();
             }
@@ -824,7 +824,7 @@ namespace ralrimex
         /// </summary>
         private void UpdateSetupPath()
         {
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.KIT_PACKAGE)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.CD)
             {
                 // Root is mirrors/ProductID/structure_catalog_ID
                 // so the parent is one less than here.

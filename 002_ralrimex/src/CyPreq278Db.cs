@@ -457,7 +457,7 @@ namespace ralrimex
 
             m_installerVersion= new System.Version();
 
-            m_state = CyPrerequisiteState.Newer;
+            m_state = CyPrerequisiteState.NOT_INSTALLED;
 
             //Compute the install path
             ComputeInstallPath();
@@ -479,7 +479,7 @@ namespace ralrimex
             }
 
             // single package.
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.MultiPackageSingleFile)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.SINGLE_PACKAGE)
             {
                 // Must run after m_preqList is filled and the mirror is set, because it trims that
                 // list by the catalogs found beside m_currentMirror.
@@ -786,7 +786,7 @@ namespace ralrimex
         private void UpdateSetupPath()
         {
             // when running from dvds
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.SinglePackage)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.CD)
             {
                 // In a single-package layout, the setup sits two folders above the catalog, inside
                 // the product folder. "D:\X\Y\278_install_catalog_v3.xml" gives "D:\X\PSoC

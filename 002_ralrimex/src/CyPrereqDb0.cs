@@ -547,7 +547,7 @@ namespace ralrimex {
             m_mandatory = true;
             m_prereqVersion = new Version();
             m_installerVersion = new Version();
-            m_state = CyPrerequisiteState.PREREQUISITE_STATE_NOT_INSTALLED;
+            m_state = CyPrerequisiteState.NOT_INSTALLED;
 
             // Must run before ComputeFileDownloadPath, which reads m_installPath.
             ComputeInstallPath();
@@ -573,7 +573,7 @@ namespace ralrimex {
             // In an offline package the setup sits in a CDPATH folder beside the catalog's folder.
             // For example, D:\pkg\Kit\cat.xml gives D:\pkg\PSoC
             // Programmer\PSoCProgrammerSetup.exe.
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.OFFLINE_PACKAGE)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.CD)
             {
                 string tempCurrentMirror = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(m_currentMirror)), CDPATH);
                 m_setupPath = Path.Combine(tempCurrentMirror, PPPSETUP);

@@ -392,7 +392,7 @@ namespace ralrimex
         m_mandatory = true;
         m_prereqVersion = new Version();
         m_installerVersion = new Version();
-        m_state = CyPrerequisiteState.Latest;
+        m_state = CyPrerequisiteState.NOT_INSTALLED;
         // This must run before ComputeFileDownloadPath below, and before anything that reads
         // TargetDirPath, since all of them use m_installPath.
         ComputeInstallPath();
@@ -416,7 +416,7 @@ namespace ralrimex
         m_uninstallIdList.Add("0");
 
         // This relies on m_currentMirror and m_preqList, which are both set above.
-        if (BrileRaCommonData.PackageType == BrileRaPackageType.SinglePackage)
+        if (BrileRaCommonData.PackageType == BrileRaPackageType.SINGLE_PACKAGE)
         {
           CheckForSmallSinglePackage();
         }
@@ -727,7 +727,7 @@ namespace ralrimex
       
       private void UpdateSetupPath()
       {
-        if (BrileRaCommonData.PackageType == BrileRaPackageType.MultiPackage)
+        if (BrileRaCommonData.PackageType == BrileRaPackageType.CD)
         {
           // Multi-package layout: the setup sits in a CDPATH folder two levels above the catalog.
           // For "D:\pkg\sub\cat.xml" the result is "D:\pkg\" + CDPATH + "\" + SETUP.

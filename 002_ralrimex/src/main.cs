@@ -432,14 +432,14 @@ namespace ralrimex
             m_mandatory = true;
             m_prereqVersion = new Version();
             m_installerVersion = new Version();
-            m_state = CyPrerequisiteState.UnInstalled_Prerequisite;
+            m_state = CyPrerequisiteState.NOT_INSTALLED;
             // Must run before ComputeFileDownloadPath below, which derives from m_installPath.
             ComputeInstallPath();
             m_preqList = new List<string>();
             m_uninstallIdList = new List<string>();
             // m_preqList must already exist here, since the single-package check reads and
             // replaces it.
-            if (BrileRaCommonData.PackageType == BrileRaPackageType.Web)
+            if (BrileRaCommonData.PackageType == BrileRaPackageType.SINGLE_PACKAGE)
             {
                 this.CheckForSmallSinglePackage();
             }

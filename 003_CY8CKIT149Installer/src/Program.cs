@@ -40,7 +40,7 @@ namespace CY8CKIT149Installer
                 ICyInstProd DriverPrerequisite = Core.PreqManager.GetPrerequisiteFromProductID("278");
                 // A missing driver prerequisite (null) is skipped rather than treated as an error;
                 // only one known but not on the machine is marked for the later step.
-                if ((DriverPrerequisite != null) && (DriverPrerequisite.State != CyPrerequisiteState.ON_MACHINE))
+                if ((DriverPrerequisite != null) && (DriverPrerequisite.State != CyPrerequisiteState.INSTALLED))
                 {
                     // Set Optimization
                     UserCyKit.OptimizeOnFinish(DriverPrerequisite);

@@ -20,7 +20,7 @@ namespace Galdenia.BrileRa.Core
         /// </summary>
         public override bool Execute()
         {
-            BrileRaUtils.AddDesktopShortCut(m_productName, m_productVersion);
+            BrileRaUtils.AddDesktopShortCut(m_productName, m_productName, m_productVersion);
 
             return true;
         }

@@ -1,4 +1,3 @@
-using Galdenia.Tracking;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

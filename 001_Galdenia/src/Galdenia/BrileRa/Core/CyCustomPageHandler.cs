@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using NorleNo.Common.Base.Controls;
-using Galdenia.BrileRa.Core.Install_Actions;
 
 
 namespace Galdenia.BrileRa.Core

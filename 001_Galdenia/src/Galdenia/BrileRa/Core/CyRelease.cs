@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.XPath;
-using DEBUGTRACE = Galdenia.BrileRa.DebugTrace;
 
 namespace Galdenia.BrileRa.Core
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DEBUGTRACE = Galdenia.BrileRa.DebugTrace;
 namespace Galdenia.BrileRa.Core
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using veltaVan.DesignTrackingTool;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;

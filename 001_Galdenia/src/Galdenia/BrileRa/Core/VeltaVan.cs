@@ -257,7 +257,7 @@ namespace Galdenia.BrileRa.Core
         {
             if (BrileRaUtils.GetUtils().CheckIfAdminUser() == false)
             {
-                if (m_cmdParams.SilentMode == BrileRaMode.SILENT_MODE)
+                if (m_cmdParams.SilentMode == BrileRaMode.SILENT)
                 {
                     Environment.Exit(1);
                     return;
@@ -762,7 +762,7 @@ namespace Galdenia.BrileRa.Core
         {
             m_operationDone = false;
             CyOperationCompleteEvent += new EventHandler<EventArgs>(core_CyOperationCompleteEvent);
-            if ((m_cmdParams.SilentOpType == CyInstallationType.MAINTAINACE) ||
+            if ((m_cmdParams.SilentOpType == CyInstallationType.TYPICAL) ||
                 (m_cmdParams.SilentOpType == CyInstallationType.COMPLETE))
             {
                 SetFirstExecutionMode();

@@ -1,4 +1,3 @@
-using Galdenia.Controls.TreeListView;
 
 namespace NorleNo.Common.Base.Controls
 {

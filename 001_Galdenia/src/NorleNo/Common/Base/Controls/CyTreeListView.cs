@@ -1,4 +1,3 @@
-using Galdenia.Controls.TreeListView;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Galdenia.BrileRa.Core;
+using ralrimex;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CY8CKIT149Installer.Tests
+{
+    /// <summary>
+    /// This machine as the tests see it: a registry of their own (MONO_REGISTRY_PATH), the
+    /// stand-ins of stubs/ first on PATH, a Program Files folder, and the kit loaded as Program.Main loads it.
+    /// </summary>
+    public static class TestMachine
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "cy8ckit149-tests-" + Process.GetCurrentProcess().Id);
+        public static readonly string DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+
+        static TestMachine()
+        {
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            // Set by 64-bit Windows; the products look for their folders under it.
+            Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.Combine(Root, "Program Files (x86)"));
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "stubs")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(dir, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        /// <summary>
+        /// The first steps of Program.Main: the product ID, then the kit.
+        /// </summary>
+        public static CyKitDb StartKit()
+        {
+            BrileRaCommonData.ProductID = "285";
+            return new CyKitDb();
+        }
+
+        public static string NewFolder(string name)
+        {
+            string path = Path.Combine(Root, name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public static void Run(string file, string arguments)
+        {
+            using (Process proc = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }))
+            {
+                proc.WaitForExit();
+                Assert.Equal(0, proc.ExitCode);
+            }
+        }
+    }
+}
