@@ -11,7 +11,7 @@ namespace CY8CKIT149Installer.Tests
 {
     /// <summary>
     /// This machine as the tests see it: a registry of their own (MONO_REGISTRY_PATH), the
-    /// stand-ins of stubs/ first on PATH, a Program Files folder, and the kit loaded as Program.Main loads it.
+    /// stand-ins of stubs/ first on PATH, the Program Files folders, and the kit loaded as Program.Main loads it.
     /// </summary>
     public static class TestMachine
     {
@@ -24,6 +24,7 @@ namespace CY8CKIT149Installer.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             // Set by 64-bit Windows; the products look for their folders under it.
             Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.Combine(Root, "Program Files (x86)"));
+            Environment.SetEnvironmentVariable("ProgramFiles", Path.Combine(Root, "Program Files"));
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "stubs")))
             {

@@ -411,7 +411,7 @@ namespace Galdenia.BrileRa.Core
 			{
 				data.Add(new CyRegistryEntry("displayName", Microsoft.Win32.RegistryValueKind.String, rel.ReleaseName));
 				data.Add(new CyRegistryEntry("installerpath", Microsoft.Win32.RegistryValueKind.String, instProd.ProductInstallPath));
-				data.Add(new CyRegistryEntry("guid", Microsoft.Win32.RegistryValueKind.String, instProd.ProductGuid));
+				data.Add(new CyRegistryEntry("guid", Microsoft.Win32.RegistryValueKind.String, instProd.ProductGuid.ToString()));
 				data.Add(new CyRegistryEntry("icon", Microsoft.Win32.RegistryValueKind.String, instProd.IconPath));
 				data.Add(new CyRegistryEntry("releaseDate", Microsoft.Win32.RegistryValueKind.String, GetEntry(rel.ReleaseDate).ToString()));
 				data.Add(new CyRegistryEntry("protocolversion", Microsoft.Win32.RegistryValueKind.DWord, 1));

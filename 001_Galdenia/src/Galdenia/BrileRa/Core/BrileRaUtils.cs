@@ -166,6 +166,15 @@ namespace Galdenia.BrileRa.Core
         }
 
         /// <summary>
+        /// The mirror URLs of the products are made with Path calls, which fold the "//" after the
+        /// scheme where '/' is the path separator ("http:/host/a"); this puts it back.
+        /// </summary>
+        public static string RestoreUrl(string url)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(url, "^(https?|ftp):/(?!/)", "$1://");
+        }
+
+        /// <summary>
         /// The desktop link is a copy of the Start menu link, so that link must already exist. Any
         /// failure returns false.
         /// </summary>

@@ -337,10 +337,10 @@ namespace Galdenia.BrileRa.Core
         }
         public override bool Execute()
         {
-            ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(m_path, m_commandName));
-            startInfo.WorkingDirectory = m_path;
             try
             {
+                ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(m_path, m_commandName));
+                startInfo.WorkingDirectory = m_path;
                 Process.Start(startInfo);
             }
             catch

@@ -1,0 +1,1 @@
+Blinking LED example (stand-in code example of the mirror on this machine)

@@ -1,0 +1,29 @@
+// Stand-in for another product's setup program (a prerequisite's update_<version>.exe, or the
+// kit's next setup); not the real program. It records the command line it was given, one line
+// per run, in $SETUP_STUB_LOG (else setup-stub.log in the current folder), makes the product's
+// folder under -custompath (ProductFolder, given where it is built) as the setup would, and
+// exits 0.
+using System;
+using System.IO;
+
+static partial class SetupStandIn
+{
+    static int Main(string[] args)
+    {
+        string log = Environment.GetEnvironmentVariable("SETUP_STUB_LOG");
+        if (string.IsNullOrEmpty(log))
+        {
+            log = "setup-stub.log";
+        }
+        string program = Path.GetFileName(Environment.GetCommandLineArgs()[0]);
+        File.AppendAllText(log, program + " " + string.Join(" ", args) + Environment.NewLine);
+        int custom = Array.IndexOf(args, "-custompath");
+        if ((custom >= 0) && (ProductFolder.Length > 0))
+        {
+            // The path may hold spaces, and so come as several arguments.
+            string root = string.Join(" ", args, custom + 1, args.Length - custom - 1);
+            Directory.CreateDirectory(Path.Combine(root, ProductFolder));
+        }
+        return 0;
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace CY8CKIT149Installer.Tests
+{
+    /// <summary>
+    /// Runs CY8CKIT149Installer.exe (beside this program) through its own Program.Main and works
+    /// its windows as a user would. WIZARD_STEPS lists the steps, separated by ';', each
+    /// "page text>control text": once a window shows a control whose text contains the page text,
+    /// the control with that text is clicked (a button or link) or checked (a radio button or
+    /// check box; "!text" unchecks it). A step that does not come within two minutes ends the run with exit code 99.
+    /// The process ends with the installer's exit code.
+    /// </summary>
+    public static class WizardDriver
+    {
+        public static void Main(string[] args)
+        {
+            Assembly installer = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CY8CKIT149Installer.exe"));
+            Thread driver = new Thread(Drive);
+            driver.IsBackground = true;
+            driver.Start(Environment.GetEnvironmentVariable("WIZARD_STEPS") ?? string.Empty);
+            installer.EntryPoint.Invoke(null, new object[] { args });
+        }
+
+        private static void Drive(object steps)
+        {
+            foreach (string step in ((string)steps).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = step.Split(new char[] { '>' }, 2);
+                DateTime end = DateTime.Now.AddMinutes(2);
+                while (!TryStep(parts[0], parts[1]))
+                {
+                    if (DateTime.Now > end)
+                    {
+                        Console.WriteLine("wizard: no step " + step + " in " + Dump(Application.OpenForms[0]));
+                        Environment.Exit(99);
+                    }
+                    Thread.Sleep(200);
+                }
+                Console.WriteLine("wizard: " + step);
+                Thread.Sleep(300);
+            }
+        }
+
+        private static bool TryStep(string page, string control)
+        {
+            System.Collections.Generic.List<Form> forms = new System.Collections.Generic.List<Form>();
+            try
+            {
+                foreach (Form open in Application.OpenForms) forms.Add(open);
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+            foreach (Form form in forms)
+            {
+                bool done = false;
+                try
+                {
+                    form.Invoke(new MethodInvoker(delegate
+                    {
+                        if (Find(form, page, false) == null) return;
+                        Control target = Find(form, control.TrimStart('!'), true);
+                        if (target == null) return;
+                        if (target is RadioButton) ((RadioButton)target).Checked = true;
+                        else if (target is CheckBox) ((CheckBox)target).Checked = !control.StartsWith("!");
+                        else if (target is Button) Raise(target, "OnClick", EventArgs.Empty);
+                        else if (target is LinkLabel) Raise(target, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(((LinkLabel)target).Links[0]));
+                        else return;
+                        done = true;
+                    }));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e);
+                }
+                if (done) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A click as the control's own handler sees it, also while the window is being shown.
+        /// </summary>
+        private static void Raise(Control target, string handler, EventArgs args)
+        {
+            target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { args.GetType() }, null).Invoke(target, new object[] { args });
+        }
+
+        private static string Dump(Control control)
+        {
+            string text = Environment.NewLine + control.GetType().Name + " [" + control.Text + "]";
+            foreach (Control child in control.Controls)
+            {
+                text += Dump(child).Replace(Environment.NewLine, Environment.NewLine + "  ");
+            }
+            return text;
+        }
+        private static Control Find(Control parent, string text, bool exact)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child.Visible && (exact ? (child.Text == text && child.Enabled && (child is ButtonBase || child is LinkLabel)) : child.Text.Contains(text)))
+                {
+                    return child;
+                }
+                Control found = Find(child, text, exact);
+                if (found != null) return found;
+            }
+            return null;
+        }
+    }
+}
