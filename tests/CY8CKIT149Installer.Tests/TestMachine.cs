@@ -17,6 +17,7 @@ namespace CY8CKIT149Installer.Tests
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "cy8ckit149-tests-" + Process.GetCurrentProcess().Id);
         public static readonly string DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+        public static readonly string Repository;
 
         static TestMachine()
         {
@@ -30,6 +31,7 @@ namespace CY8CKIT149Installer.Tests
             {
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             }
+            Repository = dir;
             Environment.SetEnvironmentVariable("PATH", Path.Combine(dir, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         }
 
@@ -55,6 +57,27 @@ namespace CY8CKIT149Installer.Tests
             {
                 proc.WaitForExit();
                 Assert.Equal(0, proc.ExitCode);
+            }
+        }
+
+        /// <summary>
+        /// Starts the program with the README's start command in the machine folder work, and
+        /// works the wizard through the given steps (see WizardDriver). Returns the exit code
+        /// (8 bits) and what was printed.
+        /// </summary>
+        public static int StartWizard(string work, string steps, out string output, params string[] arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(Path.Combine(Path.Combine(Repository, "stubs"), "start"), string.Join(" ", arguments));
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.EnvironmentVariables["CY8CKIT149_WORK"] = work;
+            start.EnvironmentVariables["CY8CKIT149_RUN"] = Path.Combine(Repository, "tests/WizardDriver/bin/Debug/net48/WizardDriver.exe");
+            start.EnvironmentVariables["WIZARD_STEPS"] = steps;
+            using (Process proc = Process.Start(start))
+            {
+                output = proc.StandardOutput.ReadToEnd();
+                proc.WaitForExit();
+                return proc.ExitCode;
             }
         }
     }

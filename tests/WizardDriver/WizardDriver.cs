@@ -9,9 +9,10 @@ namespace CY8CKIT149Installer.Tests
     /// <summary>
     /// Runs CY8CKIT149Installer.exe (beside this program) through its own Program.Main and works
     /// its windows as a user would. WIZARD_STEPS lists the steps, separated by ';', each
-    /// "page text>control text": once a window shows a control whose text contains the page text,
+    /// "page text>control text": once a window shows a control (or title) whose text contains the
+    /// page text,
     /// the control with that text is clicked (a button or link) or checked (a radio button or
-    /// check box; "!text" unchecks it). A step that does not come within two minutes ends the run with exit code 99.
+    /// check box; "!text" unchecks it; "?text" only makes sure that no such control is shown). A step that does not come within two minutes ends the run with exit code 99.
     /// The process ends with the installer's exit code.
     /// </summary>
     public static class WizardDriver
@@ -35,7 +36,9 @@ namespace CY8CKIT149Installer.Tests
                 {
                     if (DateTime.Now > end)
                     {
-                        Console.WriteLine("wizard: no step " + step + " in " + Dump(Application.OpenForms[0]));
+                        string shown = string.Empty;
+                        foreach (Form form in Application.OpenForms) shown += Dump(form);
+                        Console.WriteLine("wizard: no step " + step + " in " + shown);
                         Environment.Exit(99);
                     }
                     Thread.Sleep(200);
@@ -63,20 +66,32 @@ namespace CY8CKIT149Installer.Tests
                 {
                     form.Invoke(new MethodInvoker(delegate
                     {
-                        if (Find(form, page, false) == null) return;
-                        Control target = Find(form, control.TrimStart('!'), true);
+                        if (!form.Text.Contains(page) && (Find(form, page, false) == null)) return;
+                        Control target = Find(form, control.TrimStart('!', '?'), true);
+                        if (control.StartsWith("?"))
+                        {
+                            if (target != null) throw new InvalidOperationException("shown: " + control);
+                            done = true;
+                            return;
+                        }
                         if (target == null) return;
                         if (target is RadioButton) ((RadioButton)target).Checked = true;
                         else if (target is CheckBox) ((CheckBox)target).Checked = !control.StartsWith("!");
-                        else if (target is Button) Raise(target, "OnClick", EventArgs.Empty);
-                        else if (target is LinkLabel) Raise(target, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(((LinkLabel)target).Links[0]));
+                        // A click may open a message box and wait for it: it runs after this call.
+                        else if (target is Button) form.BeginInvoke(new MethodInvoker(delegate { Raise(target, "OnClick", EventArgs.Empty); }));
+                        else if (target is LinkLabel) form.BeginInvoke(new MethodInvoker(delegate { Raise(target, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(((LinkLabel)target).Links[0])); }));
                         else return;
                         done = true;
                     }));
                 }
-                catch (Exception e)
+                catch (TargetInvocationException e)
                 {
-                    Console.WriteLine(e);
+                    Console.WriteLine("wizard: " + e.InnerException.Message);
+                    Environment.Exit(98);
+                }
+                catch (Exception)
+                {
+                    // The window closed meanwhile.
                 }
                 if (done) return true;
             }
@@ -104,7 +119,7 @@ namespace CY8CKIT149Installer.Tests
         {
             foreach (Control child in parent.Controls)
             {
-                if (child.Visible && (exact ? (child.Text == text && child.Enabled && (child is ButtonBase || child is LinkLabel)) : child.Text.Contains(text)))
+                if (child.Visible && (exact ? (child.Text.Replace("&", string.Empty) == text && child.Enabled && (child is ButtonBase || child is LinkLabel)) : child.Text.Contains(text)))
                 {
                     return child;
                 }

@@ -60,7 +60,7 @@ namespace Galdenia.BrileRa.Gui
             header.BackColor = Color.White;
             m_title.Font = new Font(Font, FontStyle.Bold);
             m_title.SetBounds(12, 8, 530, 18);
-            m_subTitle.SetBounds(24, 28, 520, 26);
+            m_subTitle.SetBounds(24, 26, 520, 30);
             header.Controls.Add(m_title);
             header.Controls.Add(m_subTitle);
 
@@ -316,11 +316,13 @@ namespace Galdenia.BrileRa.Gui
                 text.ReadOnly = true;
                 text.ScrollBars = ScrollBars.Vertical;
                 text.SetBounds(0, 0, 530, 200);
+                m_page.Controls.Add(text);
+                string licenses = string.Empty;
                 foreach (string file in files)
                 {
-                    text.AppendText(File.ReadAllText(file) + Environment.NewLine);
+                    licenses += File.ReadAllText(file) + Environment.NewLine;
                 }
-                m_page.Controls.Add(text);
+                text.Text = licenses.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
                 CheckBox accept = new CheckBox();
                 accept.Text = BrileRaGuiResource.LicenseAcceptText;
                 accept.SetBounds(0, 210, 200, 20);

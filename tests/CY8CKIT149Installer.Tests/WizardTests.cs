@@ -1,0 +1,63 @@
+using System.IO;
+using Xunit;
+
+namespace CY8CKIT149Installer.Tests
+{
+    /// <summary>
+    /// A machine on which the kit has been installed through the wizard (Typical), once for the
+    /// tests of this class.
+    /// </summary>
+    public class InstalledKit
+    {
+        public const string FinishWithoutCommands = "successfully installed>!Launch Update Manager;successfully installed>!View Release Notes;successfully installed>!View Kit Guide;successfully installed>Finish";
+        public readonly string Work = TestMachine.NewFolder("wizard");
+        public readonly int ExitCode;
+        public readonly string Output;
+
+        public InstalledKit()
+        {
+            ExitCode = TestMachine.StartWizard(Work, "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;" + FinishWithoutCommands, out Output);
+        }
+
+        public string KitFolder
+        {
+            get { return Path.Combine(Work, "Program Files (x86)/Galdenia/CY8CKIT-149 PSoC 4100S Plus Prototyping Kit/1.0"); }
+        }
+    }
+
+    public class WizardTests : IClassFixture<InstalledKit>
+    {
+        private InstalledKit m_kit;
+
+        public WizardTests(InstalledKit kit)
+        {
+            m_kit = kit;
+        }
+
+        [Fact]
+        public void TypicalFirstInstallRunsThroughToFinish()
+        {
+            Assert.True(m_kit.ExitCode == 0, m_kit.Output);
+            // Each missing prerequisite's setup ran with the core's arguments.
+            string[] setups = File.ReadAllLines(Path.Combine(m_kit.Work, "setup.log"));
+            Assert.Equal(3, setups.Length);
+            Assert.All(setups, line => Assert.Contains("-skipbrilera -cysilentmode -custompath " + Path.Combine(m_kit.Work, "Program Files (x86)/Galdenia"), line));
+            // The Typical package is in the kit's folder, the optional one is not.
+            Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Documents/CY8CKIT-149_Kit_Guide.pdf")));
+            Assert.False(Directory.Exists(Path.Combine(m_kit.KitFolder, "Code Examples")));
+            Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Updater/inst_data.dat")));
+            string client = File.ReadAllText(Path.Combine(m_kit.Work, "registry/LocalMachine/software/wow6432node/galdenia/cyliveupdate/clients/cy8ckit-149 psoc 4100s plus prototyping kit 1.0/values.xml"));
+            Assert.Contains("160ff3eb-3c23-40b5-881a-1bfe0a932e2f", client);
+        }
+
+        [Fact]
+        public void MaintenanceWithoutANewerReleaseOffersNoUpdateAndCancelExits()
+        {
+            Assert.True(m_kit.ExitCode == 0, m_kit.Output);
+            string output;
+            int exitCode = TestMachine.StartWizard(m_kit.Work, "Performs a complete removal>?Update;Performs a complete removal>Repair;Performs a complete removal>Cancel;BrileRa for CY8CKIT-149>Yes", out output);
+            Assert.True(exitCode == 255, output);
+            Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Updater/inst_data.dat")));
+        }
+    }
+}
