@@ -61,18 +61,22 @@ namespace CY8CKIT149Installer.Tests
         }
 
         /// <summary>
-        /// Starts the program with the README's start command in the machine folder work, and
-        /// works the wizard through the given steps (see WizardDriver). Returns the exit code
-        /// (8 bits) and what was printed.
+        /// Starts the program with the README's start command in the machine folder work, with the
+        /// mirror given as mirror (see stubs/start); with steps, WizardDriver runs it and works the
+        /// wizard through them. Returns the exit code (8 bits) and what was printed.
         /// </summary>
-        public static int StartWizard(string work, string steps, out string output, params string[] arguments)
+        public static int Start(string work, string mirror, string steps, out string output, params string[] arguments)
         {
             ProcessStartInfo start = new ProcessStartInfo(Path.Combine(Path.Combine(Repository, "stubs"), "start"), string.Join(" ", arguments));
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.EnvironmentVariables["CY8CKIT149_WORK"] = work;
-            start.EnvironmentVariables["CY8CKIT149_RUN"] = Path.Combine(Repository, "tests/WizardDriver/bin/Debug/net48/WizardDriver.exe");
-            start.EnvironmentVariables["WIZARD_STEPS"] = steps;
+            start.EnvironmentVariables["CY8CKIT149_MIRROR"] = mirror;
+            if (steps != null)
+            {
+                start.EnvironmentVariables["CY8CKIT149_RUN"] = Path.Combine(Repository, "tests/WizardDriver/bin/Debug/net48/WizardDriver.exe");
+                start.EnvironmentVariables["WIZARD_STEPS"] = steps;
+            }
             using (Process proc = Process.Start(start))
             {
                 output = proc.StandardOutput.ReadToEnd();
@@ -80,5 +84,18 @@ namespace CY8CKIT149Installer.Tests
                 return proc.ExitCode;
             }
         }
+
+        public static string KitFolder(string work)
+        {
+            return Path.Combine(work, "Program Files (x86)/Galdenia/CY8CKIT-149 PSoC 4100S Plus Prototyping Kit/1.0");
+        }
+
+        public static string Registry(string work, string key)
+        {
+            string values = Path.Combine(Path.Combine(Path.Combine(work, "registry/LocalMachine/software/wow6432node"), key), "values.xml");
+            return File.Exists(values) ? File.ReadAllText(values) : null;
+        }
+
+        public const string KitClient = "galdenia/cyliveupdate/clients/cy8ckit-149 psoc 4100s plus prototyping kit 1.0";
     }
 }

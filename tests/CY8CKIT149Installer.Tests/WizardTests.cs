@@ -16,12 +16,12 @@ namespace CY8CKIT149Installer.Tests
 
         public InstalledKit()
         {
-            ExitCode = TestMachine.StartWizard(Work, "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;" + FinishWithoutCommands, out Output);
+            ExitCode = TestMachine.Start(Work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;" + FinishWithoutCommands, out Output);
         }
 
         public string KitFolder
         {
-            get { return Path.Combine(Work, "Program Files (x86)/Galdenia/CY8CKIT-149 PSoC 4100S Plus Prototyping Kit/1.0"); }
+            get { return TestMachine.KitFolder(Work); }
         }
     }
 
@@ -46,8 +46,7 @@ namespace CY8CKIT149Installer.Tests
             Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Documents/CY8CKIT-149_Kit_Guide.pdf")));
             Assert.False(Directory.Exists(Path.Combine(m_kit.KitFolder, "Code Examples")));
             Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Updater/inst_data.dat")));
-            string client = File.ReadAllText(Path.Combine(m_kit.Work, "registry/LocalMachine/software/wow6432node/galdenia/cyliveupdate/clients/cy8ckit-149 psoc 4100s plus prototyping kit 1.0/values.xml"));
-            Assert.Contains("160ff3eb-3c23-40b5-881a-1bfe0a932e2f", client);
+            Assert.Contains("160ff3eb-3c23-40b5-881a-1bfe0a932e2f", TestMachine.Registry(m_kit.Work, TestMachine.KitClient));
         }
 
         [Fact]
@@ -55,7 +54,7 @@ namespace CY8CKIT149Installer.Tests
         {
             Assert.True(m_kit.ExitCode == 0, m_kit.Output);
             string output;
-            int exitCode = TestMachine.StartWizard(m_kit.Work, "Performs a complete removal>?Update;Performs a complete removal>Repair;Performs a complete removal>Cancel;BrileRa for CY8CKIT-149>Yes", out output);
+            int exitCode = TestMachine.Start(m_kit.Work, "http", "Performs a complete removal>?Update;Performs a complete removal>Repair;Performs a complete removal>Cancel;BrileRa for CY8CKIT-149>Yes", out output);
             Assert.True(exitCode == 255, output);
             Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Updater/inst_data.dat")));
         }

@@ -166,15 +166,6 @@ namespace Galdenia.BrileRa.Core
         }
 
         /// <summary>
-        /// The mirror URLs of the products are made with Path calls, which fold the "//" after the
-        /// scheme where '/' is the path separator ("http:/host/a"); this puts it back.
-        /// </summary>
-        public static string RestoreUrl(string url)
-        {
-            return System.Text.RegularExpressions.Regex.Replace(url, "^(https?|ftp):/(?!/)", "$1://");
-        }
-
-        /// <summary>
         /// The desktop link is a copy of the Start menu link, so that link must already exist. Any
         /// failure returns false.
         /// </summary>
@@ -559,9 +550,10 @@ namespace Galdenia.BrileRa.Core
         {
             string pscInsdata = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath),
                                         "instdata.dat");
+            string instData = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), BrileRaSettingsMgr.INSTDATA_FILE);
             // Conversion runs only when the new settings file is absent and an old instdata.dat
             // sits next to the executable.
-            if (!File.Exists(BrileRaSettingsMgr.INSTDATA_FILE))
+            if (!File.Exists(instData))
             {
                 if (File.Exists(pscInsdata))
                 {
@@ -636,7 +628,7 @@ namespace Galdenia.BrileRa.Core
                                 cyinstSettings.AddPackage(pkgdata);
                                 // Serialized after each package, so the file always holds the
                                 // packages added so far.
-                                BrileRaSettings.Serialize(cyinstSettings, BrileRaSettingsMgr.INSTDATA_FILE);
+                                BrileRaSettings.Serialize(cyinstSettings, instData);
                             }
                         }
                     }

@@ -991,7 +991,7 @@ namespace Galdenia.BrileRa.Core
                             new CyErr(ex);
                         }
                         //create a einstallerprod
-                        Uri url = new Uri(BrileRaUtils.RestoreUrl(setuppath));
+                        Uri url = new Uri(setuppath);
                         PackageVersion pv = new PackageVersion(Path.GetFileName(product.SetupPath), product.BrileRaMinVersion, url, string.Empty, BrileRaType.EXE, 0);
                         details.AddProduct(new CyProductPackage(pv, product.ProductID));
                         m_downloadOperations.Add(pv.Url.ToString(), product.ProductID);

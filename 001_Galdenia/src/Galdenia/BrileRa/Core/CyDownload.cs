@@ -56,7 +56,7 @@ namespace Galdenia.BrileRa.Core
             Uri url = null;
             try
             {
-                url = new Uri(BrileRaUtils.RestoreUrl(fileName));
+                url = new Uri(fileName);
             }
             catch (Exception e)
             {

@@ -659,7 +659,6 @@ namespace Galdenia.BrileRa.Core
                             CyErr err = new CyErr(e);
                         }
                         ulong package_size = 0;
-                        exeUrl = BrileRaUtils.RestoreUrl(exeUrl);
                         Uri modUri = new Uri(exeUrl);
 
                         /* get file size from the http server. If it fails for any reason just assume the minimum size */
@@ -832,7 +831,7 @@ namespace Galdenia.BrileRa.Core
                 string fileNameInUrl = Path.GetFileName(url);
                 url = url.Replace(fileNameInUrl, "");
             }
-            Uri mirrorLocation = new Uri(BrileRaUtils.RestoreUrl(url));
+            Uri mirrorLocation = new Uri(url);
             CyCatalogParser_v1 parser = new CyCatalogParser_v1(mirrorLocation);
             CyCatalogData data = parser.ParseFile(Path.GetFileName(fileName));
             if (parser.CatalogInfo.HasParsingError)
