@@ -14,9 +14,22 @@ namespace CY8CKIT149Installer.Tests
         public readonly int ExitCode;
         public readonly string Output;
 
+        public const string TypicalInstall = "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;" + FinishWithoutCommands;
+
         public InstalledKit()
         {
-            ExitCode = TestMachine.Start(Work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;" + FinishWithoutCommands, out Output);
+            ExitCode = TestMachine.Start(Work, "http", TypicalInstall, out Output);
+        }
+
+        /// <summary>
+        /// A machine of its own with the kit installed (Typical) through the wizard.
+        /// </summary>
+        public static string Install(string name)
+        {
+            string work = TestMachine.NewFolder(name);
+            string output;
+            Assert.True(TestMachine.Start(work, "http", TypicalInstall, out output) == 0, output);
+            return work;
         }
 
         public string KitFolder
@@ -57,6 +70,31 @@ namespace CY8CKIT149Installer.Tests
             int exitCode = TestMachine.Start(m_kit.Work, "http", "Performs a complete removal>?Update;Performs a complete removal>Repair;Performs a complete removal>Cancel;BrileRa for CY8CKIT-149>Yes", out output);
             Assert.True(exitCode == 255, output);
             Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Updater/inst_data.dat")));
+        }
+    
+        [Fact]
+        public void RepairLaysTheRecordedPackagesDownAgain()
+        {
+            string work = InstalledKit.Install("repair");
+            string guide = Path.Combine(TestMachine.KitFolder(work), "Documents/CY8CKIT-149_Kit_Guide.pdf");
+            File.Delete(guide);
+            string output;
+            int exitCode = TestMachine.Start(work, "http", "Performs a complete removal>Repair;Performs a complete removal>Next >;" + InstalledKit.FinishWithoutCommands, out output);
+            Assert.True(exitCode == 0, output);
+            Assert.True(File.Exists(guide));
+        }
+
+        [Fact]
+        public void RemoveTakesThePackagesTheEntryAndTheDataAway()
+        {
+            string work = InstalledKit.Install("remove");
+            string output;
+            int exitCode = TestMachine.Start(work, "http", "Performs a complete removal>Remove;Performs a complete removal>Next >", out output);
+            // Started as by setup, the core ends the process with 5 once nothing is left.
+            Assert.True(exitCode == 5, output);
+            Assert.False(Directory.Exists(Path.Combine(TestMachine.KitFolder(work), "Documents")));
+            Assert.False(File.Exists(Path.Combine(TestMachine.KitFolder(work), "Updater/inst_data.dat")));
+            Assert.Null(TestMachine.Registry(work, TestMachine.KitClient));
         }
     }
 }
