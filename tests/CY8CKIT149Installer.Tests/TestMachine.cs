@@ -62,8 +62,8 @@ namespace CY8CKIT149Installer.Tests
 
         /// <summary>
         /// Starts the program with the README's start command in the machine folder work, with the
-        /// mirror given as mirror (see stubs/start); with steps, WizardDriver runs it and works the
-        /// wizard through them. Returns the exit code (8 bits) and what was printed.
+        /// mirror given as mirror, "mode" or "mode/catalog state" (see stubs/start); with steps,
+        /// WizardDriver runs it and works the wizard through them. Returns the exit code (8 bits) and what was printed.
         /// </summary>
         public static int Start(string work, string mirror, string steps, out string output, params string[] arguments)
         {
@@ -71,7 +71,9 @@ namespace CY8CKIT149Installer.Tests
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.EnvironmentVariables["CY8CKIT149_WORK"] = work;
-            start.EnvironmentVariables["CY8CKIT149_MIRROR"] = mirror;
+            string[] mirrorParts = mirror.Split('/');
+            start.EnvironmentVariables["CY8CKIT149_MIRROR"] = mirrorParts[0];
+            start.EnvironmentVariables["CY8CKIT149_CATALOG"] = (mirrorParts.Length > 1) ? mirrorParts[1] : "first";
             if (steps != null)
             {
                 start.EnvironmentVariables["CY8CKIT149_RUN"] = Path.Combine(Repository, "tests/WizardDriver/bin/Debug/net48/WizardDriver.exe");

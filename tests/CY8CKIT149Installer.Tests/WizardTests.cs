@@ -96,5 +96,47 @@ namespace CY8CKIT149Installer.Tests
             Assert.False(File.Exists(Path.Combine(TestMachine.KitFolder(work), "Updater/inst_data.dat")));
             Assert.Null(TestMachine.Registry(work, TestMachine.KitClient));
         }
+    
+        private const string UpdateThroughLicense = "Updates the program>Next >;License Agreement>I Accept;License Agreement>Next >;" + InstalledKit.FinishWithoutCommands;
+
+        private static void AssertUpdated(string work)
+        {
+            Assert.Contains("SP1", File.ReadAllText(Path.Combine(TestMachine.KitFolder(work), "Documents/CY8CKIT-149_Release_Notes.pdf")));
+            string installed = File.ReadAllText(Path.Combine(work, "registry/msiexec.json"));
+            Assert.DoesNotContain("3F0C8A51-6D2B-4E8F-A1C4-2B7D9E5F6A01", installed);
+            Assert.Contains("3F0C8A51-6D2B-4E8F-A1C4-2B7D9E5F6A21", installed);
+        }
+
+        [Fact]
+        public void UpdateMaintenanceReplacesThePackagesOfTheNewerRelease()
+        {
+            string work = InstalledKit.Install("update");
+            string output;
+            int exitCode = TestMachine.Start(work, "http/update", "Updates the program>Update;" + UpdateThroughLicense, out output);
+            Assert.True(exitCode == 0, output);
+            AssertUpdated(work);
+            Assert.Equal(2u, Galdenia.BrileRa.Core.BrileRaSettings.Create(Path.Combine(TestMachine.KitFolder(work), "Updater/inst_data.dat")).ReleaseID);
+        }
+
+        [Fact]
+        public void ForcedProductUpdateDoesTheSame()
+        {
+            string work = InstalledKit.Install("forced");
+            string output;
+            int exitCode = TestMachine.Start(work, "http/update", UpdateThroughLicense, out output, "-update");
+            Assert.True(exitCode == 0, output);
+            AssertUpdated(work);
+        }
+
+        [Fact]
+        public void MandatoryInstallerUpdateStartsTheNextSetupAndExits()
+        {
+            string work = InstalledKit.Install("mandatory");
+            string output;
+            int exitCode = TestMachine.Start(work, "http/mandatory", "Updates the program>Next >", out output);
+            Assert.True(exitCode == 0, output);
+            string[] setups = File.ReadAllLines(Path.Combine(work, "setup.log"));
+            Assert.Equal("update_1.0.0.0.exe ", setups[setups.Length - 1]);
+        }
     }
 }
