@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
@@ -137,6 +138,27 @@ namespace CY8CKIT149Installer.Tests
             Assert.True(exitCode == 0, output);
             string[] setups = File.ReadAllLines(Path.Combine(work, "setup.log"));
             Assert.Equal("update_1.0.0.0.exe ", setups[setups.Length - 1]);
+        }
+    
+        [Fact]
+        public void ModifyRemovesAnUncheckedPackageAndInstallsACheckedOne()
+        {
+            string work = InstalledKit.Install("modify");
+            string kit = TestMachine.KitFolder(work);
+            Assert.True(File.Exists(Path.Combine(kit, "Hardware/CY8CKIT-149_Schematic.pdf")));
+            string output;
+            int exitCode = TestMachine.Start(work, "http", "Performs a complete removal>Custom;Performs a complete removal>Next >;Custom Settings>#!Kit Schematics;Custom Settings>#Kit Code Examples;Custom Settings>Next >;License Agreement>I Accept;License Agreement>Next >;" + InstalledKit.FinishWithoutCommands, out output);
+            Assert.True(exitCode == 0, output);
+            Assert.False(File.Exists(Path.Combine(kit, "Hardware/CY8CKIT-149_Schematic.pdf")));
+            Assert.True(File.Exists(Path.Combine(kit, "Code Examples/Blinking_LED.c")));
+            Assert.True(File.Exists(Path.Combine(kit, "Documents/CY8CKIT-149_Kit_Guide.pdf")));
+            List<string> recorded = new List<string>();
+            foreach (Galdenia.BrileRa.Core.CyRegPackageData package in Galdenia.BrileRa.Core.BrileRaSettings.Create(Path.Combine(kit, "Updater/inst_data.dat")).GetAllPackageData())
+            {
+                recorded.Add(package.PackageName);
+            }
+            recorded.Sort();
+            Assert.Equal(new string[] { "Kit Code Examples", "Kit Documents" }, recorded.ToArray());
         }
     }
 }

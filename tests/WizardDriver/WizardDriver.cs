@@ -12,7 +12,8 @@ namespace CY8CKIT149Installer.Tests
     /// "page text>control text": once a window shows a control (or title) whose text contains the
     /// page text,
     /// the control with that text is clicked (a button or link) or checked (a radio button or
-    /// check box; "!text" unchecks it; "?text" only makes sure that no such control is shown). A step that does not come within two minutes ends the run with exit code 99.
+    /// check box; "!text" unchecks it; "?text" only makes sure that no such control is shown;
+    /// "#name" checks the package row of that name in a package tree, "#!name" unchecks it). A step that does not come within two minutes ends the run with exit code 99.
     /// The process ends with the installer's exit code.
     /// </summary>
     public static class WizardDriver
@@ -67,6 +68,11 @@ namespace CY8CKIT149Installer.Tests
                     form.Invoke(new MethodInvoker(delegate
                     {
                         if (!form.Text.Contains(page) && (Find(form, page, false) == null)) return;
+                        if (control.StartsWith("#"))
+                        {
+                            done = CheckRow(form, control.TrimStart('#', '!'), !control.StartsWith("#!"));
+                            return;
+                        }
                         Control target = Find(form, control.TrimStart('!', '?'), true);
                         if (control.StartsWith("?"))
                         {
@@ -86,7 +92,7 @@ namespace CY8CKIT149Installer.Tests
                 }
                 catch (TargetInvocationException e)
                 {
-                    Console.WriteLine("wizard: " + e.InnerException.Message);
+                    Console.WriteLine("wizard: " + e.GetBaseException());
                     Environment.Exit(98);
                 }
                 catch (Exception)
@@ -94,6 +100,36 @@ namespace CY8CKIT149Installer.Tests
                     // The window closed meanwhile.
                 }
                 if (done) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Sets the check box cell (column 2) of the tree row whose column 1 reads name.
+        /// </summary>
+        private static bool CheckRow(Control parent, string name, bool check)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if ((child is TreeView) && CheckRow(((TreeView)child).Nodes, name, check)) return true;
+                if (CheckRow(child, name, check)) return true;
+            }
+            return false;
+        }
+
+        private static bool CheckRow(TreeNodeCollection nodes, string name, bool check)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                PropertyInfo cells = node.GetType().GetProperty("Item");
+                object label = cells.GetValue(node, new object[] { 1 });
+                object cell = cells.GetValue(node, new object[] { 2 });
+                if ((((string)label.GetType().GetProperty("Text").GetValue(label, null)) == name) && (cell.GetType().GetProperty("Checked") != null))
+                {
+                    cell.GetType().GetProperty("Checked").SetValue(cell, check, null);
+                    return true;
+                }
+                if (CheckRow(node.Nodes, name, check)) return true;
             }
             return false;
         }
