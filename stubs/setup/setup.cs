@@ -1,5 +1,6 @@
 // Stand-in for another product's setup program (a prerequisite's update_<version>.exe, or the
-// kit's next setup); not the real program. It records the command line it was given, one line
+// kit's setup) or program (PSoC Creator's psoc_creator.exe, the update manager's
+// cyliveupdate.exe); not the real program. It records the command line it was given, one line
 // per run, in $SETUP_STUB_LOG (else setup-stub.log in the current folder), makes the product's
 // folder under -custompath (ProductFolder, given where it is built) as the setup would, and
 // exits 0.
@@ -16,7 +17,20 @@ static partial class SetupStandIn
             log = "setup-stub.log";
         }
         string program = Path.GetFileName(Environment.GetCommandLineArgs()[0]);
-        File.AppendAllText(log, program + " " + string.Join(" ", args) + Environment.NewLine);
+        // Programs started together may write at the same time: try again a while.
+        for (int attempt = 0; ; attempt++)
+        {
+            try
+            {
+                File.AppendAllText(log, program + " " + string.Join(" ", args) + Environment.NewLine);
+                break;
+            }
+            catch (IOException)
+            {
+                if (attempt == 50) throw;
+                System.Threading.Thread.Sleep(100);
+            }
+        }
         int custom = Array.IndexOf(args, "-custompath");
         if ((custom >= 0) && (ProductFolder.Length > 0))
         {

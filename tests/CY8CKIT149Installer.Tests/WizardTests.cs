@@ -160,5 +160,32 @@ namespace CY8CKIT149Installer.Tests
             recorded.Sort();
             Assert.Equal(new string[] { "Kit Code Examples", "Kit Documents" }, recorded.ToArray());
         }
+    
+        [Fact]
+        public void FinishPageCommandsStartTheKitsToolAndTheUpdateManager()
+        {
+            string work = TestMachine.NewFolder("finish");
+            string output;
+            int exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;successfully installed>Launch PSoC Creator 4.2;successfully installed>Launch Update Manager;successfully installed>!View Release Notes;successfully installed>!View Kit Guide;successfully installed>Finish", out output);
+            Assert.True(exitCode == 0, output);
+            string log = Path.Combine(work, "setup.log");
+            for (int i = 0; (i < 50) && (File.ReadAllLines(log).Length < 5); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            string[] started = File.ReadAllLines(log);
+            Assert.Contains("psoc_creator.exe ", started);
+            Assert.Contains("cyliveupdate.exe ", started);
+        }
+    
+        [Fact]
+        public void RejectingTheLicenceCancels()
+        {
+            string work = TestMachine.NewFolder("reject");
+            string output;
+            int exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>>> Cancel Installation;BrileRa for CY8CKIT-149>Yes", out output);
+            Assert.True(exitCode == 255, output);
+            Assert.False(File.Exists(Path.Combine(TestMachine.KitFolder(work), "Updater/inst_data.dat")));
+        }
     }
 }

@@ -242,6 +242,13 @@ namespace Galdenia.BrileRa.Gui
 
         private void Choose(CyInstallationType type)
         {
+            List<string> programs = m_core.ProductDetails.ProductExeList;
+            if (!BrileRaUtils.GetUtils().CheckIfApplicationRunning(programs))
+            {
+                MessageBox.Show(this, "Close " + string.Join(", ", programs.ToArray()) + " first, then click Next again.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                m_history.Pop();
+                return;
+            }
             m_type = type;
             if (type == CyInstallationType.CUSTOM)
             {
