@@ -72,6 +72,11 @@ namespace ralrimex
             // there.
             ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(m_path,m_commandName));
             startInfo.WorkingDirectory = m_path;
+            // Mono 6.8's shell execute does not hand a document to the desktop's opener: start it.
+            if ((System.Environment.OSVersion.Platform == System.PlatformID.Unix) && File.Exists(startInfo.FileName) && (Path.GetExtension(m_commandName) != ".exe"))
+            {
+                startInfo = new ProcessStartInfo("xdg-open", "\"" + startInfo.FileName + "\"");
+            }
             try
             {
                 Process.Start(startInfo);

@@ -13,7 +13,6 @@ namespace CY8CKIT149Installer.Tests
         public void MsiIsInstalledRepairedAndRemovedThroughMsiexec()
         {
             string work = TestMachine.NewFolder("msi");
-            Environment.SetEnvironmentVariable("MSIEXEC_DB", Path.Combine(work, "msiexec.json"));
             string package = Path.Combine(TestMachine.DataDir, "package");
             string msi = Path.Combine(work, "kit.msi");
             TestMachine.Run("wixl", string.Format("-o \"{0}\" -D SourceDir=\"{1}\" \"{2}\"", msi, package, Path.Combine(package, "kit.wxs")));

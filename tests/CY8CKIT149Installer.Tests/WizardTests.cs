@@ -162,22 +162,33 @@ namespace CY8CKIT149Installer.Tests
         }
     
         [Fact]
-        public void FinishPageCommandsStartTheKitsToolAndTheUpdateManager()
+        public void FinishPageCommandsStartTheKitsToolTheUpdateManagerAndTheDocumentViewer()
         {
             string work = TestMachine.NewFolder("finish");
             string output;
-            int exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;successfully installed>Launch PSoC Creator 4.2;successfully installed>Launch Update Manager;successfully installed>!View Release Notes;successfully installed>!View Kit Guide;successfully installed>Finish", out output);
+            int exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;successfully installed>Launch PSoC Creator 4.2;successfully installed>Launch Update Manager;successfully installed>View Release Notes;successfully installed>View Kit Guide;successfully installed>Finish", out output);
             Assert.True(exitCode == 0, output);
             string log = Path.Combine(work, "setup.log");
-            for (int i = 0; (i < 50) && (File.ReadAllLines(log).Length < 5); i++)
+            for (int i = 0; (i < 50) && (File.ReadAllLines(log).Length < 7); i++)
             {
                 System.Threading.Thread.Sleep(100);
             }
             string[] started = File.ReadAllLines(log);
             Assert.Contains("psoc_creator.exe ", started);
             Assert.Contains("cyliveupdate.exe ", started);
+            Assert.Contains("xdg-open " + Path.Combine(TestMachine.KitFolder(work), "Documents/CY8CKIT-149_Release_Notes.pdf"), started);
+            Assert.Contains("xdg-open " + Path.Combine(TestMachine.KitFolder(work), "Documents/CY8CKIT-149_Kit_Guide.pdf"), started);
         }
     
+        [Fact]
+        public void WithoutTheCatalogAnInstalledKitIsSentToAddRemovePrograms()
+        {
+            string output;
+            int exitCode = TestMachine.Start(m_kit.Work, "missing", "Error>OK", out output);
+            Assert.True(exitCode == 0, output);
+            Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Updater/inst_data.dat")));
+        }
+
         [Fact]
         public void RejectingTheLicenceCancels()
         {

@@ -128,6 +128,7 @@ namespace Galdenia.BrileRa.Gui
                 Fail(err.Message);
                 return;
             }
+            m_core.CheckForValidOperation();
             switch (m_core.NextOperation)
             {
                 case BrileRaOperation.FIRST_INSTALL_MODE:
