@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -73,6 +74,20 @@ namespace CY8CKIT149Installer.Tests
             Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Updater/inst_data.dat")));
         }
     
+        [Fact]
+        public void ARunningKitProgramHoldsTheOperationBack()
+        {
+            string tool = Path.Combine(TestMachine.NewFolder("running"), "psoc_creator");
+            TestMachine.Run("cp", "/bin/sleep \"" + tool + "\"");
+            using (Process running = Process.Start(new ProcessStartInfo(tool, "120") { UseShellExecute = false }))
+            {
+                string output;
+                int exitCode = TestMachine.Start(m_kit.Work, "http", "Performs a complete removal>Repair;Performs a complete removal>Next >;BrileRa for CY8CKIT-149>OK;Performs a complete removal>Cancel;BrileRa for CY8CKIT-149>Yes", out output);
+                running.Kill();
+                Assert.True(exitCode == 255, output);
+            }
+        }
+
         [Fact]
         public void RepairLaysTheRecordedPackagesDownAgain()
         {
