@@ -1,11 +1,14 @@
 // Stand-in for another product's setup program (a prerequisite's update_<version>.exe, or the
 // kit's setup) or program (PSoC Creator's psoc_creator.exe, the update manager's
 // cyliveupdate.exe); not the real program. It records the command line it was given, one line
-// per run, in $SETUP_STUB_LOG (else setup-stub.log in the current folder), makes the product's
-// folder under -custompath (ProductFolder, given where it is built) as the setup would, and
-// exits 0.
+// per run, in $SETUP_STUB_LOG (else setup-stub.log in the current folder), takes
+// $SETUP_STUB_SECONDS seconds (default none) as a setup takes its time, makes the product's folder
+// under -custompath (ProductFolder, given where it is built) and enters the product (ProductGuid,
+// given there too) in Add/Remove Programs with itself as its uninstaller, or with -uninstall
+// takes the entry away, as the setup would; it exits 0.
 using System;
 using System.IO;
+using Microsoft.Win32;
 
 static partial class SetupStandIn
 {
@@ -37,6 +40,22 @@ static partial class SetupStandIn
             // The path may hold spaces, and so come as several arguments.
             string root = string.Join(" ", args, custom + 1, args.Length - custom - 1);
             Directory.CreateDirectory(Path.Combine(root, ProductFolder));
+        }
+        System.Threading.Thread.Sleep(1000 * int.Parse(Environment.GetEnvironmentVariable("SETUP_STUB_SECONDS") ?? "0"));
+        if (ProductGuid.Length > 0)
+        {
+            string entry = (Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\Microsoft\Windows\CurrentVersion\Uninstall\{" + ProductGuid + "}";
+            if (Array.IndexOf(args, "-uninstall") >= 0)
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(entry, false);
+            }
+            else
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(entry))
+                {
+                    key.SetValue("UninstallString", "\"" + System.Reflection.Assembly.GetEntryAssembly().Location + "\" -uninstall");
+                }
+            }
         }
         return 0;
     }

@@ -162,7 +162,7 @@ namespace CY8CKIT149Installer.Tests
             string kit = TestMachine.KitFolder(work);
             Assert.True(File.Exists(Path.Combine(kit, "Hardware/CY8CKIT-149_Schematic.pdf")));
             string output;
-            int exitCode = TestMachine.Start(work, "http", "Performs a complete removal>Custom;Performs a complete removal>Next >;Custom Settings>#!Kit Schematics;Custom Settings>#Kit Code Examples;Custom Settings>Next >;License Agreement>I Accept;License Agreement>Next >;" + InstalledKit.FinishWithoutCommands, out output);
+            int exitCode = TestMachine.Start(work, "http", "Performs a complete removal>Custom;Performs a complete removal>Next >;Custom Settings>#!Kit Schematics;Custom Settings>#Kit Code Examples;Custom Settings>@Kit Code Examples;Custom Settings>=Code examples for the kit;Custom Settings>Next >;License Agreement>I Accept;License Agreement>Next >;" + InstalledKit.FinishWithoutCommands, out output);
             Assert.True(exitCode == 0, output);
             Assert.False(File.Exists(Path.Combine(kit, "Hardware/CY8CKIT-149_Schematic.pdf")));
             Assert.True(File.Exists(Path.Combine(kit, "Code Examples/Blinking_LED.c")));
@@ -202,6 +202,43 @@ namespace CY8CKIT149Installer.Tests
             int exitCode = TestMachine.Start(m_kit.Work, "missing", "Error>OK", out output);
             Assert.True(exitCode == 0, output);
             Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Updater/inst_data.dat")));
+        }
+
+        [Fact]
+        public void APackageThatCannotBeInstalledIsReportedAndTheOthersAreInstalled()
+        {
+            string work = TestMachine.NewFolder("failing");
+            string kit = TestMachine.KitFolder(work);
+            Directory.CreateDirectory(kit);
+            // A file stands where Kit Schematics needs its folder.
+            File.WriteAllText(Path.Combine(kit, "Hardware"), string.Empty);
+            string output;
+            int exitCode = TestMachine.Start(work, "http", InstalledKit.TypicalInstall.Replace("Next >;License Agreement>I Accept;License Agreement>Next >;", "Next >;License Agreement>I Accept;License Agreement>Next >;Fatal error during installation.>OK;"), out output);
+            Assert.True(exitCode == 0, output);
+            Assert.True(File.Exists(Path.Combine(kit, "Documents/CY8CKIT-149_Kit_Guide.pdf")));
+            Assert.DoesNotContain("3F0C8A51-6D2B-4E8F-A1C4-2B7D9E5F6A31", File.ReadAllText(Path.Combine(work, "registry/msiexec.json")));
+        }
+
+        [Fact]
+        public void CancelWhileAPrerequisiteIsInstalledRollsItBack()
+        {
+            string work = TestMachine.NewFolder("cancel");
+            string output;
+            int exitCode;
+            // Each setup takes its time, so that Cancel comes while one runs.
+            System.Environment.SetEnvironmentVariable("SETUP_STUB_SECONDS", "3");
+            try
+            {
+                exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;Installing>Cancel;BrileRa for CY8CKIT-149>Yes;canceled by the user.>OK;has been rolled back.>Finish", out output);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("SETUP_STUB_SECONDS", null);
+            }
+            Assert.True(exitCode == 255, output);
+            Assert.Contains("wizard: has been rolled back.>Finish", output);
+            Assert.Contains("update_3.10.0.0.exe -uninstall -cysilentmode", File.ReadAllLines(Path.Combine(work, "setup.log")));
+            Assert.False(File.Exists(Path.Combine(TestMachine.KitFolder(work), "Updater/inst_data.dat")));
         }
 
         [Fact]

@@ -9,11 +9,12 @@ namespace CY8CKIT149Installer.Tests
     /// <summary>
     /// Runs CY8CKIT149Installer.exe (beside this program) through its own Program.Main and works
     /// its windows as a user would. WIZARD_STEPS lists the steps, separated by ';', each
-    /// "page text>control text": once a window shows a control (or title) whose text contains the
-    /// page text,
+    /// "page text>control text": once a window shows a control (or title, or message) whose text
+    /// contains the page text,
     /// the control with that text is clicked (a button or link) or checked (a radio button or
     /// check box; "!text" unchecks it; "?text" only makes sure that no such control is shown;
-    /// "#name" checks the package row of that name in a package tree, "#!name" unchecks it). A step that does not come within two minutes ends the run with exit code 99.
+    /// "#name" checks the package row of that name in a package tree, "#!name" unchecks it,
+    /// "@name" selects it; "=text" only waits until a control reads text exactly). A step that does not come within two minutes ends the run with exit code 99.
     /// The process ends with the installer's exit code.
     /// </summary>
     public static class WizardDriver
@@ -67,10 +68,15 @@ namespace CY8CKIT149Installer.Tests
                 {
                     form.Invoke(new MethodInvoker(delegate
                     {
-                        if (!form.Text.Contains(page) && (Find(form, page, false) == null)) return;
-                        if (control.StartsWith("#"))
+                        if (!form.Text.Contains(page) && !Message(form).Contains(page) && (Find(form, page, false) == null)) return;
+                        if (control.StartsWith("#") || control.StartsWith("@"))
                         {
-                            done = CheckRow(form, control.TrimStart('#', '!'), !control.StartsWith("#!"));
+                            done = CheckRow(form, control.TrimStart('#', '!', '@'), control.StartsWith("@") ? (bool?)null : !control.StartsWith("#!"));
+                            return;
+                        }
+                        if (control.StartsWith("="))
+                        {
+                            done = Shows(form, control.Substring(1));
                             return;
                         }
                         Control target = Find(form, control.TrimStart('!', '?'), true);
@@ -105,9 +111,10 @@ namespace CY8CKIT149Installer.Tests
         }
 
         /// <summary>
-        /// Sets the check box cell (column 2) of the tree row whose column 1 reads name.
+        /// Sets the check box cell (column 2) of the tree row whose column 1 reads name, or with
+        /// check null selects that row.
         /// </summary>
-        private static bool CheckRow(Control parent, string name, bool check)
+        private static bool CheckRow(Control parent, string name, bool? check)
         {
             foreach (Control child in parent.Controls)
             {
@@ -117,13 +124,18 @@ namespace CY8CKIT149Installer.Tests
             return false;
         }
 
-        private static bool CheckRow(TreeNodeCollection nodes, string name, bool check)
+        private static bool CheckRow(TreeNodeCollection nodes, string name, bool? check)
         {
             foreach (TreeNode node in nodes)
             {
                 PropertyInfo cells = node.GetType().GetProperty("Item");
                 object label = cells.GetValue(node, new object[] { 1 });
                 object cell = cells.GetValue(node, new object[] { 2 });
+                if ((((string)label.GetType().GetProperty("Text").GetValue(label, null)) == name) && (check == null))
+                {
+                    node.TreeView.SelectedNode = node;
+                    return true;
+                }
                 if ((((string)label.GetType().GetProperty("Text").GetValue(label, null)) == name) && (cell.GetType().GetProperty("Checked") != null))
                 {
                     cell.GetType().GetProperty("Checked").SetValue(cell, check, null);
@@ -142,15 +154,33 @@ namespace CY8CKIT149Installer.Tests
             target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { args.GetType() }, null).Invoke(target, new object[] { args });
         }
 
+        /// <summary>
+        /// The text of a message box, which Mono keeps in a field of its own.
+        /// </summary>
+        private static string Message(Control form)
+        {
+            FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            return (text == null) ? string.Empty : (string)text.GetValue(form);
+        }
+
         private static string Dump(Control control)
         {
-            string text = Environment.NewLine + control.GetType().Name + " [" + control.Text + "]";
+            string text = Environment.NewLine + control.GetType().Name + " [" + control.Text + "] " + Message(control);
             foreach (Control child in control.Controls)
             {
                 text += Dump(child).Replace(Environment.NewLine, Environment.NewLine + "  ");
             }
             return text;
         }
+        private static bool Shows(Control parent, string text)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if ((child.Visible && (child.Text == text)) || Shows(child, text)) return true;
+            }
+            return false;
+        }
+
         private static Control Find(Control parent, string text, bool exact)
         {
             foreach (Control child in parent.Controls)

@@ -491,6 +491,10 @@ namespace Galdenia.BrileRa.Gui
             {
                 BeginInvoke(new MethodInvoker(delegate { Fail(e.ErrorMsg); }));
             }
+            else if (e.MessageType == CyErrorMsgType.INFORMATION)
+            {
+                BeginInvoke(new MethodInvoker(delegate { MessageBox.Show(this, e.ErrorMsg, Text, MessageBoxButtons.OK, MessageBoxIcon.Information); }));
+            }
         }
         #endregion
 
@@ -603,7 +607,7 @@ namespace Galdenia.BrileRa.Gui
 
         private static string HtmlToText(string html)
         {
-            return System.Text.RegularExpressions.Regex.Replace(html ?? string.Empty, "<[^>]*>", " ").Trim();
+            return System.Text.RegularExpressions.Regex.Replace(html ?? string.Empty, "<style[^>]*>.*?</style>|<[^>]*>", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Trim();
         }
         #endregion
     }
