@@ -16,7 +16,8 @@ namespace CY8CKIT149Installer.Tests
         public readonly int ExitCode;
         public readonly string Output;
 
-        public const string TypicalInstall = "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;" + FinishWithoutCommands;
+        public const string TypicalThroughLicense = "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;";
+        public const string TypicalInstall = TypicalThroughLicense + FinishWithoutCommands;
 
         public InstalledKit()
         {
@@ -181,7 +182,7 @@ namespace CY8CKIT149Installer.Tests
         {
             string work = TestMachine.NewFolder("finish");
             string output;
-            int exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;successfully installed>Launch PSoC Creator 4.2;successfully installed>Launch Update Manager;successfully installed>View Release Notes;successfully installed>View Kit Guide;successfully installed>Finish", out output);
+            int exitCode = TestMachine.Start(work, "http", InstalledKit.TypicalThroughLicense + "successfully installed>Launch PSoC Creator 4.2;successfully installed>Launch Update Manager;successfully installed>View Release Notes;successfully installed>View Kit Guide;successfully installed>Finish", out output);
             Assert.True(exitCode == 0, output);
             string log = Path.Combine(work, "setup.log");
             for (int i = 0; (i < 50) && (File.ReadAllLines(log).Length < 7); i++)
@@ -213,7 +214,7 @@ namespace CY8CKIT149Installer.Tests
             // A file stands where Kit Schematics needs its folder.
             File.WriteAllText(Path.Combine(kit, "Hardware"), string.Empty);
             string output;
-            int exitCode = TestMachine.Start(work, "http", InstalledKit.TypicalInstall.Replace("Next >;License Agreement>I Accept;License Agreement>Next >;", "Next >;License Agreement>I Accept;License Agreement>Next >;Fatal error during installation.>OK;"), out output);
+            int exitCode = TestMachine.Start(work, "http", InstalledKit.TypicalThroughLicense + "Fatal error during installation.>OK;" + InstalledKit.FinishWithoutCommands, out output);
             Assert.True(exitCode == 0, output);
             Assert.True(File.Exists(Path.Combine(kit, "Documents/CY8CKIT-149_Kit_Guide.pdf")));
             Assert.DoesNotContain("3F0C8A51-6D2B-4E8F-A1C4-2B7D9E5F6A31", File.ReadAllText(Path.Combine(work, "registry/msiexec.json")));
@@ -229,7 +230,7 @@ namespace CY8CKIT149Installer.Tests
             System.Environment.SetEnvironmentVariable("SETUP_STUB_SECONDS", "3");
             try
             {
-                exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Typical;Install Options>Next >;License Agreement>I Accept;License Agreement>Next >;Installing>Cancel;BrileRa for CY8CKIT-149>Yes;canceled by the user.>OK;has been rolled back.>Finish", out output);
+                exitCode = TestMachine.Start(work, "http", InstalledKit.TypicalThroughLicense + "Installing>Cancel;BrileRa for CY8CKIT-149>Yes;canceled by the user.>OK;has been rolled back.>Finish", out output);
             }
             finally
             {
