@@ -132,7 +132,7 @@ namespace ralrimex
                 m_currentMirror = value;
             }
         }
-        public string SetupPath { get { if (m_setupPath == string.Empty) { if (m_currentMirror == string.Empty) UpdateMirrorInfo(); UpdateSetupPath(); }  return (m_setupPath);} }
+        public string SetupPath { get { if (string.IsNullOrEmpty(m_setupPath)) { if (m_currentMirror == string.Empty) UpdateMirrorInfo(); UpdateSetupPath(); }  return (m_setupPath);} }
         public List<string> PrerequisiteID { get { return m_preqList; } }
         public List<string> UninstallPackageID
         {
@@ -155,7 +155,7 @@ namespace ralrimex
             m_executableList = new List<string>();
             m_executableList.Add(EXE);
             // When this kit is the product being run, the shared mirrors are used as is.
-            // UpdateSetupPath is not called on this path, so m_setupPath stays null.
+            // UpdateSetupPath is not called on this path; SetupPath fills it on first read.
             if (BrileRaCommonData.ProductID == this.ProductID)
             {
                 m_currentMirror = BrileRaCommonData.CurrentMirror;
@@ -206,7 +206,7 @@ namespace ralrimex
                         string[] exes = new string[1];
                         fPath = TargetDirPath;
                         exes = Directory.GetFiles(fPath, CyKitDb.EXE, SearchOption.AllDirectories);
-                        if (File.Exists(exes[0]))
+                        if (exes.Length > 0 && File.Exists(exes[0]))
                         {
                             FileInfo fi = new FileInfo(exes[0]);
                             if (fi.Extension == ".exe")
@@ -809,11 +809,12 @@ namespace ralrimex
                 // v3 catalog file.
                 if (m_currentMirror.Contains("install_catalog_v2.xml"))
                 {
-                    m_currentMirror = m_currentMirror.Replace("install_catalog_v2.xml", CatalogFileName);
+                    m_currentMirror = m_currentMirror.Replace(Path.GetFileName(m_currentMirror), CatalogFileName);
                 }
                 this.m_updateMirror = m_currentMirror;
             }
-            if (m_currentMirror == string.Empty || m_currentMirror == null || m_updateMirror == string.Empty || m_updateMirror == null)
+            if ((m_currentMirror == string.Empty || m_currentMirror == null || m_updateMirror == string.Empty || m_updateMirror == null)
+                && !string.IsNullOrEmpty(BrileRaCommonData.UpdateMirror))
             {
                 // The fallback catalog URL is three directory levels above the shared update
                 // mirror, plus WEBPATH and the catalog name. FixUri then repairs the slashes.
@@ -837,6 +838,7 @@ namespace ralrimex
         {
             string path = baseUri.Replace('\\', '/');
             path = path.Replace("http:/", "http://");
+            path = path.Replace("https:/", "https://");
             return (path);
         }
         #endregion

@@ -32,6 +32,7 @@ namespace ralrimex
             }
             catch
             {
+                m_messageDisplayed = false;
                 ShowMessage sm = new ShowMessage(DisplayError);
                 // BeginInvoke runs DisplayError on a thread-pool thread, not the calling one.
                 sm.BeginInvoke("Installer could not open the CY3674 EZ-USB FX2LP installed directory.", null, null);

@@ -299,7 +299,7 @@ namespace ralrimex
             {
                 // Rebuilt only when the field is the empty string. The mirror is refreshed first
                 // because the setup path is derived from it.
-                if (m_setupPath == string.Empty)
+                if (string.IsNullOrEmpty(m_setupPath))
                 {
                     if (m_currentMirror == string.Empty)
                     {
@@ -925,13 +925,13 @@ namespace ralrimex
                 m_currentMirror = CyReghandler.GetCyReghandler().GetUpdateUrl(RegistryKey);
                 if (m_currentMirror.Contains("install_catalog_v2.xml"))
                 {
-                    m_currentMirror = m_currentMirror.Replace("install_catalog_v2.xml", CATALOG_NAME);
+                    m_currentMirror = m_currentMirror.Replace(Path.GetFileName(m_currentMirror), CATALOG_NAME);
                 }
                 m_updateMirror = m_currentMirror;
             }
 
-            if ((m_currentMirror == string.Empty) || (m_currentMirror == null) 
-                || (m_updateMirror == string.Empty) || (m_updateMirror == null))
+            if (((m_currentMirror == string.Empty) || (m_currentMirror == null) 
+                || (m_updateMirror == string.Empty) || (m_updateMirror == null)) && !string.IsNullOrEmpty(BrileRaCommonData.UpdateMirror))
             {
                 string updatemirror = Path.Combine(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(BrileRaCommonData.UpdateMirror))), WEBPATH), CATALOG_NAME);
                 updatemirror = FixUri(updatemirror);
@@ -955,6 +955,7 @@ namespace ralrimex
         {
             string newUri = baseUri.Replace('\\', '/');
             newUri = newUri.Replace("http:/", "http://");
+            newUri = newUri.Replace("https:/", "https://");
             return newUri;
         }
     }

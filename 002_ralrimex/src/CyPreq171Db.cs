@@ -423,9 +423,9 @@ namespace ralrimex
             // Setup path for the prerequisite
             get
             {
-                // Both checks test for the empty string only, so a null setup path or mirror is
-                // not recomputed here.
-                if (m_setupPath == string.Empty)
+                // A null or empty setup path is computed here; the mirror is refreshed only when
+                // it is the empty string.
+                if (string.IsNullOrEmpty(m_setupPath))
                 {
                     if (m_currentMirror == string.Empty)
                     {
@@ -1059,13 +1059,13 @@ namespace ralrimex
                 if (m_currentMirror.Contains("install_catalog_v2.xml"))
                 {
                     // Catalog mistakenly exported to V2? Set it to v3. Let the server do the error checking.
-                    m_currentMirror = m_currentMirror.Replace("install_catalog_v2.xml", CATALOG_NAME);
+                    m_currentMirror = m_currentMirror.Replace(Path.GetFileName(m_currentMirror), CATALOG_NAME);
                 }
                 m_updateMirror = m_currentMirror;
             }
 
-            if (m_currentMirror == string.Empty || m_currentMirror == null ||
-                m_updateMirror == string.Empty || m_updateMirror == null)
+            if ((m_currentMirror == string.Empty || m_currentMirror == null ||
+                m_updateMirror == string.Empty || m_updateMirror == null) && !string.IsNullOrEmpty(BrileRaCommonData.UpdateMirror))
             {
                 // The base is three directory levels above the common update mirror, followed by
                 // WEBPATH and the catalog name. For example, a mirror ending in a\b\c\x.xml gives
@@ -1091,6 +1091,7 @@ namespace ralrimex
             string output = baseUri.Replace('\\', '/');
             // fix the malformed first two slashes.
             output = output.Replace("http:/", "http://");
+            output = output.Replace("https:/", "https://");
 
             return output;
         }

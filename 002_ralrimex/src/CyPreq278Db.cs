@@ -372,7 +372,7 @@ namespace ralrimex
         {
             get
             {
-                if (m_setupPath == string.Empty)
+                if (string.IsNullOrEmpty(m_setupPath))
                 {
                     if (m_currentMirror == string.Empty)
                     {
@@ -522,12 +522,12 @@ namespace ralrimex
         public string MSIDirPath()
         {
             // m_installPath must contain the product name. Otherwise IndexOf returns -1 and
-            // Substring throws outside the try. The cut is at the first occurrence, so "C:\Program
+            // Substring throws into the catch. The cut is at the first occurrence, so "C:\Program
             // Files (x86)\Galdenia\PSoC Creator\4.2\..." gives "C:\Program Files (x86)\Galdenia\".
-            int index = m_installPath.IndexOf(ProductName);
-            string substr = m_installPath.Substring(0, index);
             try
             {
+                int index = m_installPath.IndexOf(ProductName);
+                string substr = m_installPath.Substring(0, index);
                 if (MSIPATH == string.Empty)
                 {
                     return Path.GetFullPath(substr);
@@ -1024,15 +1024,17 @@ namespace ralrimex
                 {
                     // A registered v2 catalog name is swapped for this product's catalog name, and
                     // the rest of the URL is kept.
-                    m_currentMirror = m_currentMirror.Replace("install_catalog_v2.xml", CATALOG_NAME);
+                    m_currentMirror = m_currentMirror.Replace(Path.GetFileName(m_currentMirror), CATALOG_NAME);
                 }
                 m_updateMirror = m_currentMirror;
 
             }
 
             // For all WEB packages , m_currentMirror should not be void!!
-            // If the registered mirror is corrupted or does not exist then update with the default mirrors.
-            if (string.IsNullOrEmpty(m_currentMirror) || string.IsNullOrEmpty(m_updateMirror))
+            // If the registered mirror is corrupted or does not exist then update with the default mirrors,
+            // which need an update mirror to be derived from.
+            if ((string.IsNullOrEmpty(m_currentMirror) || string.IsNullOrEmpty(m_updateMirror))
+                && !string.IsNullOrEmpty(BrileRaCommonData.UpdateMirror))
             {
                 // Goes three levels above the update mirror's catalog file, then adds WEBPATH and
                 // the catalog name. "root/a/b/x.xml" becomes
@@ -1061,6 +1063,7 @@ namespace ralrimex
         {
             string final = baseUri.Replace('\\', '/');
             final = final.Replace("http:/", "http://");
+            final = final.Replace("https:/", "https://");
             return final;
         }
 

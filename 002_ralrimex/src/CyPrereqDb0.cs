@@ -686,15 +686,15 @@ namespace ralrimex {
                 m_currentMirror = CyReghandler.GetCyReghandler().GetUpdateUrl(RegistryKey);
                 if (m_currentMirror.Contains("install_catalog_v2.xml"))
                 {
-                    m_currentMirror = m_currentMirror.Replace("install_catalog_v2.xml", CATALOG_NAME);
+                    m_currentMirror = m_currentMirror.Replace(Path.GetFileName(m_currentMirror), CATALOG_NAME);
                 }
 
                 m_updateMirror = m_currentMirror;
             }
 
             //Validate if current mirror and update mirror are correct, if not then invalidate them
-            if (m_currentMirror == null || m_updateMirror == null ||
-                m_currentMirror == string.Empty || m_updateMirror == string.Empty)
+            if ((m_currentMirror == null || m_updateMirror == null ||
+                m_currentMirror == string.Empty || m_updateMirror == string.Empty) && !string.IsNullOrEmpty(BrileRaCommonData.UpdateMirror))
             {
                 // Implies installer is coming up for the first time. Programmer is not installed.
                 // Online installer
@@ -745,6 +745,7 @@ namespace ralrimex {
         {
             string temp = baseUri.Replace('\\', '/');
             temp = temp.Replace("http:/", "http://");
+            temp = temp.Replace("https:/", "https://");
             return temp;
         }
 
@@ -862,7 +863,7 @@ namespace ralrimex {
             {
                 // Only an empty string triggers the recompute. The mirror is refreshed first
                 // because UpdateSetupPath reads it.
-                if (m_setupPath == string.Empty)
+                if (string.IsNullOrEmpty(m_setupPath))
                 {
                     if (m_currentMirror == string.Empty)
                     {

@@ -334,7 +334,7 @@ namespace ralrimex
       {
         get
         {
-          if (m_setupPath == string.Empty)
+          if (string.IsNullOrEmpty(m_setupPath))
           {
           	if (m_currentMirror == string.Empty)
           		{
@@ -461,14 +461,14 @@ namespace ralrimex
       			else
       			{
       				string[] launchprd = new string[1];
-      				currentDirectory = "CyPrereqDb.TargetDir";
+      				currentDirectory = TargetDirPath;
       				launchprd = Directory.GetFiles(currentDirectory, EXE, SearchOption.AllDirectories);
       				try
       				{
       					if (File.Exists(launchprd[0]) && new FileInfo(launchprd[0]).Extension == ".exe")
       					{
       						CyLaunchApplicationCommand launchNew3 = new CyLaunchApplicationCommand(EXE, currentDirectory,
-      						                                                                       "Launch CyPrereqDbProductName");
+      						                                                                       "Launch " + ProductName);
       						m_onFinishCommands.Add(launchNew3);
       					}
       				}
@@ -548,12 +548,11 @@ namespace ralrimex
       {
         // The install path must contain ProductName; IndexOf then gives the cut point and
         // everything before it becomes the root. Without it IndexOf returns -1 and Substring
-        // throws before the try block is reached.
-        int index = m_installPath.IndexOf(ProductName);
-        string installPath = m_installPath.Substring(0, index);
-
+        // throws into the catch.
         try
         {
+          int index = m_installPath.IndexOf(ProductName);
+          string installPath = m_installPath.Substring(0, index);
           if (MSIPATH == string.Empty)
           {
             return Path.GetFullPath(installPath);
@@ -931,7 +930,7 @@ namespace ralrimex
           m_currentMirror = CyReghandler.GetCyReghandler().GetUpdateUrl(RegistryKey);
           if (m_currentMirror.Contains("install_catalog_v2.xml"))
           {
-            m_currentMirror = m_currentMirror.Replace("install_catalog_v2.xml", CATALOG_NAME);
+            m_currentMirror = m_currentMirror.Replace(Path.GetFileName(m_currentMirror), CATALOG_NAME);
           }
           m_updateMirror = m_currentMirror;
           return;
@@ -961,6 +960,7 @@ namespace ralrimex
         // This applies to local paths too: every backslash becomes '/'.
         string fixedUri = baseUri.Replace('\\', '/');
         fixedUri = fixedUri.Replace("http:/", "http://");
+        fixedUri = fixedUri.Replace("https:/", "https://");
         return fixedUri;
       }
 

@@ -347,7 +347,7 @@ namespace ralrimex
             {
                 // Rebuilt only when the field is the empty string. The mirror is refreshed first
                 // because the setup path is derived from it.
-                if (m_setupPath == String.Empty)
+                if (String.IsNullOrEmpty(m_setupPath))
                 {
                     if (m_currentMirror == String.Empty)
                     {
@@ -1006,14 +1006,15 @@ namespace ralrimex
                 m_currentMirror = CyReghandler.GetCyReghandler().GetUpdateUrl(RegistryKey);
                 if (m_currentMirror.Contains("install_catalog_v2.xml"))
                 {
-                    m_currentMirror = m_currentMirror.Replace("install_catalog_v2.xml", CATALOG_NAME);
+                    m_currentMirror = m_currentMirror.Replace(Path.GetFileName(m_currentMirror), CATALOG_NAME);
                 }
                 m_updateMirror = m_currentMirror;
             }
             // Web fallback: three folders above the common update mirror, then "pdl/3.0.1" and the
             // catalog. The current mirror switches to it only when both common mirrors are the
             // same, or when it is still null.
-            if (m_currentMirror == String.Empty || m_currentMirror == null || m_updateMirror == String.Empty || m_updateMirror == null)
+            if ((m_currentMirror == String.Empty || m_currentMirror == null || m_updateMirror == String.Empty || m_updateMirror == null)
+                && !String.IsNullOrEmpty(BrileRaCommonData.UpdateMirror))
             {
                 string webPath;
                 webPath = Path.Combine(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(BrileRaCommonData.UpdateMirror))), WEBPATH), CATALOG_NAME);
@@ -1037,6 +1038,7 @@ namespace ralrimex
         {
             string fixedUri = baseUri.Replace('\\', '/');
             fixedUri = fixedUri.Replace("http:/", "http://");
+            fixedUri = fixedUri.Replace("https:/", "https://");
             return fixedUri;
         }
 

@@ -437,9 +437,9 @@ namespace Galdenia.Installerlibs
             long estimatedFileSize = 0;
             try
             {
-                // Only files inside subdirectories are summed; files directly in topDirectory are
-                // left out.
-                string[] dirs = Directory.GetDirectories(topDirectory, "*", SearchOption.AllDirectories);
+                // The files of topDirectory and of every folder below it are summed.
+                List<string> dirs = new List<string>(Directory.GetDirectories(topDirectory, "*", SearchOption.AllDirectories));
+                dirs.Add(topDirectory);
                 foreach (String dir in dirs)
                 {
                     string[] files = Directory.GetFiles(dir);
@@ -456,8 +456,7 @@ namespace Galdenia.Installerlibs
             {
                 //might be some other developer's pad, who cares about us dude.
             }
-            // The computed size is discarded and the method always returns 1.
-            return 1;
+            return estimatedFileSize;
         }
         public static bool HandleCreatorToolsIni(bool delete)
         {

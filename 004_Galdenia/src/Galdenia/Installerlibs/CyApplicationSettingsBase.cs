@@ -47,7 +47,7 @@ namespace Galdenia.Installerlibs
 		private static readonly string m_path = Path.Combine(BrileRaBase.GetAppDataPath(), m_filename);
 
 		// This is the path to the schema we are using to validate the xml with the files we are storing like a DB.
-		private static readonly string m_validationPath = Path.Combine(Environment.CurrentDirectory , "cylocalfilesettingsprovider.xsd");
+		private static readonly string m_validationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory , "cylocalfilesettingsprovider.xsd");
 		
 		/// <summary>
 		/// Get the path we use to write to the local filesystem.
@@ -594,13 +594,13 @@ namespace Galdenia.Installerlibs
 					}
 					if (null != previousDoc)
 					{
-						// Removes the current group before copying, so the old group replaces it
-						// instead of giving two groups of the same name.
-						Reset(context);
 						XPathNavigator previousNavigator = previousDoc.CreateNavigator();
 						XPathNavigator previousGroup = previousNavigator.SelectSingleNode(GetGroupXPath(context["GroupName"].ToString()), previousMgr);
 						if (null != previousGroup)
 						{
+							// Removes the current group before copying, so the old group replaces it
+							// instead of giving two groups of the same name.
+							Reset(context);
 							XmlDocument doc = GetFile(m_path);
 							XmlNamespaceManager mgr = null;
 							if (null != doc)

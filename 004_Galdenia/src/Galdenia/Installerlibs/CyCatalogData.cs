@@ -396,6 +396,9 @@ namespace Galdenia.Installerlibs
 
                 foreach (PackageRange curDep in curDeps)
                 {
+                    if (curDep.Package == null)
+                        return null;
+
                     // A dependency is skipped when the installed version already falls inside the
                     // required range.
                     if ((HasInstalled.ContainsKey(curDep.Package) == true) && (curDep.IsContained(HasInstalled[curDep.Package]) == true))

@@ -605,6 +605,7 @@ namespace Galdenia.Installerlibs
             // Versions
             while (m_reader.Name == CyCatalogParser_v1.Version)
             {
+                it = BrileRaType.NOT_SPECIFIED;
                 // Version number
                 version = m_reader.GetAttribute(Name);
                 ver = SafeVersionParse(m_reader.GetAttribute(Number));

@@ -70,6 +70,7 @@ namespace Galdenia.Installerlibs
                     {
                         if (interfaceType.Name == INSTALLER_INTERFACE)
                         {
+                            ci = null;
                             try
                             {
                                 ci = (ICyExternalInstaller_v1)Activator.CreateInstance(type);

@@ -90,6 +90,7 @@ namespace Galdenia.Installerlibs
             {
                 data.Error = string.Format("HTTP status: {0} returned", Status.ToString());
                 data.Busy = false;
+                return;
             }
 
             try
@@ -127,7 +128,8 @@ namespace Galdenia.Installerlibs
                         }
 
                     // When bytesSize = 0 then we're done
-                    }while (bytesSize > 0 && downBytes < UpdateSize);
+                    // A length of -1 means the server did not send one: read to the end.
+                    }while (bytesSize > 0 && (UpdateSize < 0 || downBytes < UpdateSize));
 
                     outFile.Close();
                 }

@@ -122,11 +122,11 @@ namespace Galdenia.Installerlibs
         {
             try
             {
-                FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
-                StreamWriter writer = new StreamWriter(fs);
-                writer.Write(data);
-                writer.Close();
-                fs.Close();
+                using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
+                using (StreamWriter writer = new StreamWriter(fs))
+                {
+                    writer.Write(data);
+                }
             }
             catch (Exception)
             {

@@ -70,6 +70,7 @@ namespace Galdenia.Installerlibs
                     {
                         if (interfaceType.Name == INSTALLER_INTERFACE)
                         {
+                            ci = null;
                             try
                             {
                                 ci = (ICyPrereqInstaller)Activator.CreateInstance(type, new object[] { mirrorLocation });

@@ -142,7 +142,7 @@ namespace Galdenia.Installerlibs
             try
             {
                  DateTimeFormatInfo DTinfo = DateTimeFormatInfo.InvariantInfo;
-                 m_releaseDate = DateTime.Parse(releaseDate);
+                 m_releaseDate = DateTime.Parse(releaseDate, DTinfo);
             }
             catch (Exception)
             {

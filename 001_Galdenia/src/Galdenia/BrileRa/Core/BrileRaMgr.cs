@@ -489,6 +489,7 @@ namespace Galdenia.BrileRa.Core
 						{
 							stdOut = outReader.ReadToEnd().Trim();  // only one value expected. exit code should be 0 if this one value is valid else code would be 1
 						}
+						proc.WaitForExit();
 						exitCode = proc.ExitCode;
 					}
 
@@ -779,6 +780,8 @@ namespace Galdenia.BrileRa.Core
 						return;
 					}
 					CyErr Err = new CyErr("Error");
+					// The package is still installed, so it stays in the settings.
+					continue;
 				}
 				CyCoreProgressMgr.GetProgressMgr().SetMarquee(false);
 				localsettings.RemovePackage(package.PackageID);

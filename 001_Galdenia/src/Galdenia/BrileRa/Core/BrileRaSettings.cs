@@ -53,7 +53,8 @@ namespace Galdenia.BrileRa.Core
         #region Public members
 
         /// <summary>
-        /// Adds a package to saved data, cannot fail since list is dictionary, since if package found it will be overwritten
+        /// Adds a package to saved data; a package found is overwritten. A null PackageID is
+        /// returned as an error.
         /// </summary>
         /// <param name="packageData"></param>
         public CyErr AddPackage(CyRegPackageData packageData)
@@ -72,7 +73,7 @@ namespace Galdenia.BrileRa.Core
             }
             catch (Exception e)
             {
-                new CyErr(e);
+                return new CyErr(e);
             }
             return CyErr.Ok;
         }

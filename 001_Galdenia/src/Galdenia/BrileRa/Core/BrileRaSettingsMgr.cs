@@ -106,15 +106,17 @@ namespace Galdenia.BrileRa.Core
         internal CyErr MoveData(string productID,string destinationLocation)
         {
             // The destination is always named inst_data.dat, even when the source carried a
-            // product-name prefix. File.Move throws if that file already exists.
+            // product-name prefix. File.Move throws if that file already exists. Later saves and
+            // deletes use the new place.
             string destinationFilePath = System.IO.Path.Combine(destinationLocation, BrileRaSettingsMgr.INSTDATA_FILE);
             try
             {
                 File.Move(m_installData[productID], destinationFilePath);
+                m_installData[productID] = destinationFilePath;
             }
             catch (Exception ex)
             {
-                new CyErr(ex);
+                return new CyErr(ex);
             }
             return CyErr.Ok;
         }

@@ -384,6 +384,11 @@ namespace Galdenia.BrileRa.Core
                 prerquisite.State = CyPrerequisiteState.NOT_INSTALLED;
                 return CyErr.Ok;
             }
+            // A product that was never installed has no key: it stays NOT_INSTALLED.
+            if (subkey == null)
+            {
+                return CyErr.Ok;
+            }
             foreach (String valueName in subkey.GetSubKeyNames())
             {
                 // Subkey names are read as versions and the highest wins. Version compares each
@@ -459,6 +464,7 @@ namespace Galdenia.BrileRa.Core
                             // parameterless constructor. A failed creation or cast is caught.
                             if (inf.Name == interfaceName)
                             {
+                                instance = default(T);
                                 try
                                 {
                                     instance = (T)Activator.CreateInstance(type);
@@ -733,19 +739,19 @@ namespace Galdenia.BrileRa.Core
                         return DoCreatorCoreVersionLookUp(package);
 
                     }
-                case 2:
+                case 1:
                     {
                         return DoGNUCSVersionLookUp(package);
                     }
-                case 3:
+                case 2:
                     {
                         return DoDebuggerVersionLookUp(package);
                     }
-                case 4:
+                case 3:
                     {
                         return DoComponentCatalogVersionLookUp(package);
                     }
-                case 5:
+                case 4:
                     {
                         return DoReleaseDocsVersionLookUp(package);
                     }
@@ -1543,6 +1549,7 @@ namespace Galdenia.BrileRa.Core
         {
             string uriPath = baseUri.Replace('\\', '/');
             uriPath = uriPath.Replace("http:/", "http://");
+            uriPath = uriPath.Replace("https:/", "https://");
             return uriPath;
         }
     }

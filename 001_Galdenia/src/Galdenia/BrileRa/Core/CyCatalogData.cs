@@ -150,12 +150,21 @@ namespace Galdenia.BrileRa.Core
             m_newProductList.Add(product);
         }
 
+        /// <summary>
+        /// Raised for each package that AddPackage stores, so that a range naming it resolves.
+        /// </summary>
+        public event EventHandler<CyEventArgs<Package>> PackageAdded;
+
         public void AddPackage(Package pack)
         {
             try
             {
                 // Duplicate or null package IDs are silently ignored.
                 m_packageDict.Add(pack.PackageID, pack);
+                if (PackageAdded != null)
+                {
+                    PackageAdded(this, new CyEventArgs<Package>(pack));
+                }
             }
             catch (Exception ex)
             {
@@ -338,6 +347,11 @@ namespace Galdenia.BrileRa.Core
                 foreach (PackageRange rg in deps)
                 {
                     Package req = rg.Package;
+                    // A package missing from the catalog is a conflict too.
+                    if (req == null)
+                    {
+                        return null;
+                    }
                     // A requirement is skipped only when the installed version satisfies its
                     // range.
                     if (already.ContainsKey(req) && rg.IsContained(already[req]))

@@ -601,10 +601,8 @@ namespace Galdenia.BrileRa.Core
                 minV = this.m_reader.GetAttribute(MinimumVersion);
                 maxV = this.m_reader.GetAttribute(MaximumVersion);
                 string[] tmp;
-                // A bound counts as missing only when the attribute is present but empty. A
-                // missing attribute gives null from GetAttribute and ends up null too, but a
-                // missing MaximumVersion with a set MinimumVersion still keeps minV. Example:
-                // Min="1.0" Max="" gives {name, "1.0", null}.
+                // An empty or missing bound ends up null, so it stays open. Example: Min="1.0"
+                // Max="" gives {name, "1.0", null}; Min="" Max="2.0" gives {name, null, "2.0"}.
                 if (maxV == String.Empty)
                 {
                     if (minV == String.Empty)
@@ -618,7 +616,7 @@ namespace Galdenia.BrileRa.Core
                 }
                 else
                 {
-                    tmp = new string[] { depPackage, minV, maxV };
+                    tmp = new string[] { depPackage, minV == String.Empty ? null : minV, maxV };
                 }
                 depPackages.Add(tmp);
                 this.m_reader.ReadStartElement(DepPackage);
@@ -647,6 +645,7 @@ namespace Galdenia.BrileRa.Core
             BrileRaType installerType = BrileRaType.NOT_SPECIFIED;
             while (this.m_reader.Name == Version)
             {
+                installerType = BrileRaType.NOT_SPECIFIED;
                 string versionName = this.m_reader.GetAttribute(Name);
                 Version versionNumber = SafeVersionParse(this.m_reader.GetAttribute(Number));
                 string url = this.m_reader.GetAttribute(URL);
@@ -662,8 +661,7 @@ namespace Galdenia.BrileRa.Core
 
                 ulong size = GetSize(this.m_reader.GetAttribute(Size));
                 // InstallerType and DiskSpace are only examined when more than four attributes are
-                // present; installerType is declared outside the loop, so a version without these
-                // attributes keeps the previous version's type.
+                // present; a version without these attributes stays NOT_SPECIFIED.
                 if (this.m_reader.AttributeCount > 4)
                 {
                     string installerTypeStr = this.m_reader.GetAttribute(InstallerType);

@@ -150,11 +150,14 @@ namespace Galdenia.BrileRa.Core
         private void UpdateUrl()
         {
             // Fall back to the registry update URL only when no -updatemirror was given, and then
-            // use it as the current mirror too.
+            // use it as the current mirror too when no -currentmirror was given.
             if (m_updateUrl == null || m_updateUrl == string.Empty)
             {
                 m_updateUrl = CyReghandler.GetCyReghandler().GetUpdateUrl(BrileRaCommonData.ProductID);
-                m_currentMirror = m_updateUrl;
+                if (m_currentMirror == null || m_currentMirror == string.Empty)
+                {
+                    m_currentMirror = m_updateUrl;
+                }
             }
         }
 

@@ -627,6 +627,12 @@ namespace Galdenia.BrileRa.Core
             m_downloadOperations.Clear();
             m_displayOperations.Clear();
             m_productDetails.Clear();
+            // The prerequisites and AddToInstallList add to the catalog manager's totals, the
+            // installed release's own installs to these counters.
+            m_catalogMgr.TotalDownloadPackageSize = 0;
+            m_catalogMgr.NoOfPackagesToBeDownloaded = 0;
+            m_totalPackageDownloadSize = 0;
+            m_noOfPackagesToBeDonwloaded = 0;
 
             // Prerequisite tasks go into m_productDetails before the main product's task is added.
             if (BrileRaCommonData.ProductID != "0")
@@ -781,8 +787,8 @@ namespace Galdenia.BrileRa.Core
                 m_displayOperations = downloadMessages;
                 m_catalogMgr.OperationList = m_displayOperations;
                 m_catalogMgr.DownloadList = m_downloadOperations;
-                m_catalogMgr.NoOfPackagesToBeDownloaded = m_noOfPackagesToBeDonwloaded;
-                m_catalogMgr.TotalDownloadPackageSize = m_totalPackageDownloadSize;
+                m_catalogMgr.NoOfPackagesToBeDownloaded += m_noOfPackagesToBeDonwloaded;
+                m_catalogMgr.TotalDownloadPackageSize += m_totalPackageDownloadSize;
             }
         }
 
@@ -804,9 +810,6 @@ namespace Galdenia.BrileRa.Core
             task.Upgrade = false;
 
             //Now process all the nodes in the treelview
-            m_catalogMgr.TotalDownloadPackageSize = 0;
-            m_catalogMgr.NoOfPackagesToBeDownloaded = 0;            
-
             Dictionary<string, string> installedPkgs = CreateInstalledMap(BrileRaCommonData.ProductID);
 
             foreach (CyTreeListViewNode node in m_selectedNodes[0].Nodes)

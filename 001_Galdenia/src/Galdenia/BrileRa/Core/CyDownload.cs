@@ -158,6 +158,7 @@ namespace Galdenia.BrileRa.Core
                 client.CancelAsync();
             }
             catch (Exception) { }
+            m_error = new CyErr("Download cancelled by the user");
             m_downloadCompleteEvent.Set();
         }
 
@@ -192,7 +193,9 @@ namespace Galdenia.BrileRa.Core
 
             try
             {
-                client.Dispose();
+                // The client of this download, not the field, which a new download may already
+                // have replaced.
+                ((WebClient)sender).Dispose();
             }
             catch (Exception exc)
             {

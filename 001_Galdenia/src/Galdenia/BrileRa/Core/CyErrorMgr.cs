@@ -36,6 +36,7 @@ namespace Galdenia.BrileRa.Core
         static readonly CyCoreErrorMgr instance;
         private object m_lockObject = new object();
         private string m_errorMsg;
+        private CyErrorMsgType m_errorType = CyErrorMsgType.INFORMATION;
         private readonly object m_busyLock = new object();
         private bool m_isBusy = false;
         private CyUserResponse m_response;
@@ -93,6 +94,7 @@ namespace Galdenia.BrileRa.Core
             lock (m_lockObject)
             {
                 m_errorMsg = errorMsg;
+                m_errorType = type;
 
                 arg = new CyErrorEventArgs(errorMsg, type);
                 BrileRaUtils.GetUtils().RaiseEvent<CyErrorEventArgs>(m_errorGenerated, this, arg, m_eventLock);
@@ -107,12 +109,11 @@ namespace Galdenia.BrileRa.Core
         public CyErr GetErrorMsg(out string errorMsg, out CyErrorMsgType type)
         {
             errorMsg = string.Empty;
-            // The type is always reported as INFORMATION, whatever type was passed to SetErrorMsg.
-            type = CyErrorMsgType.INFORMATION;
 
             lock (m_lockObject)
             {
                 errorMsg = m_errorMsg;             
+                type = m_errorType;
             }
 
             return CyErr.Ok;

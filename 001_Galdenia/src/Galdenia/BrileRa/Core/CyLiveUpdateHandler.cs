@@ -171,11 +171,11 @@ namespace Galdenia.BrileRa.Core
             {
                 // FileMode.Create truncates an existing file, so each call replaces earlier
                 // content.
-                FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
-                StreamWriter writer = new StreamWriter(stream);
-                writer.Write(data);
-                writer.Close();
-                stream.Close();
+                using (FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
+                using (StreamWriter writer = new StreamWriter(stream))
+                {
+                    writer.Write(data);
+                }
             }
             catch (Exception)
             {

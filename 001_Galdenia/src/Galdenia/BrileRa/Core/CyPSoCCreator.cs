@@ -529,6 +529,7 @@ namespace Galdenia.BrileRa.Core
         {
             string newUri = baseUri.Replace('\\', '/');
             newUri = newUri.Replace("http:/", "http://");
+            newUri = newUri.Replace("https:/", "https://");
 
             return newUri;
         }

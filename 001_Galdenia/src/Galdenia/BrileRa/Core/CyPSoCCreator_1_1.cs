@@ -239,18 +239,18 @@ namespace Galdenia.BrileRa.Core {
                 // replaced.
                 new CyErr(error);
                 if (m_updateMirror == null || m_updateMirror == string.Empty) {
-                    m_updateMirror = "http://updates.example/updates/psocprogrammer/3.10/0_install_catalog_v3.xml";
+                    m_updateMirror = "http://updates.example/updates/" + WEBPATH + "/" + CATALOG_NAME;
                 }
             }
         }
 
         /// <summary>
-        /// Expects the single slash after "http:" that path handling leaves. Only the http scheme
-        /// is repaired.
+        /// Expects the single slash after "http:" or "https:" that path handling leaves.
         /// </summary>
         static public string FixUri(string baseUri) {
             string modifiedUri = baseUri.Replace('\\', '/');
             modifiedUri = modifiedUri.Replace("http:/", "http://");
+            modifiedUri = modifiedUri.Replace("https:/", "https://");
             return modifiedUri;
         }
 

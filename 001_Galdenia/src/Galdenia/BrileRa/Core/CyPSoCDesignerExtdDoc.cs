@@ -172,8 +172,10 @@ namespace Galdenia.BrileRa.Core {
                 new CyErr(ex.Message);
             }
             // For example, "C:\A\B\x.exe" gives "C:\A\B\..\Documentation\Designer Specific
-            // Documents".
-            releaseNotesPath = Path.Combine(Path.Combine(Path.GetDirectoryName(designerPath), ".."),m_documentation_Dir);
+            // Documents". Without an install path value the notes are not found.
+            if (designerPath != string.Empty) {
+                releaseNotesPath = Path.Combine(Path.Combine(Path.GetDirectoryName(designerPath), ".."),m_documentation_Dir);
+            }
             if (File.Exists(Path.Combine(releaseNotesPath, ReleaseNotes))) {
                 bFound = true;
             } else {
@@ -192,8 +194,8 @@ namespace Galdenia.BrileRa.Core {
 
         /// <summary>
         /// Sets m_targetDir from the registry entry under this GUID, which the error text calls the
-        /// PSoC Designer entry. Without that entry it falls back to m_installPath. If the entry
-        /// lacks "installerpath", m_targetDir keeps its previous value.
+        /// PSoC Designer entry. Without that entry, or without a first "installerpath" value, it
+        /// falls back to m_installPath; otherwise m_targetDir keeps its previous value.
         /// </summary>
         public void GetTargetDirPath() {
             Dictionary<string, CyRegistryEntry> productRegInfo = CyReghandler.GetCyReghandler().GetInstallationData("35a96e2d-9401-4624-8e94-f6336709152d");
@@ -211,6 +213,9 @@ namespace Galdenia.BrileRa.Core {
 
             } catch (Exception ex) {
                 new CyErr(ex.Message);
+            }
+            if (m_targetDir == null) {
+                m_targetDir = m_installPath;
             }
         }
 

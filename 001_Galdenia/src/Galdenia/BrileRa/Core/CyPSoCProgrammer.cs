@@ -509,7 +509,7 @@ namespace Galdenia.BrileRa.Core
                 // A recorded URL naming the older install_catalog_v2.xml is pointed at this
                 // product's v3 catalog.
                 if (m_currentMirror.Contains("install_catalog_v2.xml"))
-                    m_currentMirror = m_currentMirror.Replace("install_catalog_v2.xml", CATALOG_NAME);
+                    m_currentMirror = m_currentMirror.Replace(Path.GetFileName(m_currentMirror), CATALOG_NAME);
                 m_updateMirror = m_currentMirror;
             }
             else
@@ -558,6 +558,7 @@ namespace Galdenia.BrileRa.Core
         {
             string newUri = baseUri.Replace('\\', '/');
             newUri = newUri.Replace("http:/", "http://");
+            newUri = newUri.Replace("https:/", "https://");
 
             return newUri;
         }

@@ -382,12 +382,14 @@ namespace Galdenia.BrileRa.Core
                                 brileraCurrReleaseID = new Version(brileraSubKey.GetValue(m_releaseID).ToString());
                             }
                         }
-                        // Skipped when this subkey throws, so that subkey is left open.
                         brileraSubKey.Close();
                     }
 
                     catch
                     {
+                        // A subkey that throws is closed here.
+                        if (brileraSubKey != null)
+                            brileraSubKey.Close();
                     }
                 }
 
@@ -413,6 +415,11 @@ namespace Galdenia.BrileRa.Core
             {
                 CyErr err1 = new CyErr(e);
                 preq.State = CyPrerequisiteState.NOT_INSTALLED;
+            }
+            finally
+            {
+                if (brileraKey != null)
+                    brileraKey.Close();
             }
 
             return CyErr.Ok;

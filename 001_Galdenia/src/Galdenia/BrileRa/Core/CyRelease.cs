@@ -176,8 +176,8 @@ namespace Galdenia.BrileRa.Core
 
             try
             {
-                 // Parsing uses the current culture; fmt is not passed to Parse.
-                 m_releaseDate = DateTime.Parse(releaseDate);
+                 // Catalog dates are read the same whatever the machine's culture.
+                 m_releaseDate = DateTime.Parse(releaseDate, fmt);
             }
             catch (Exception)
             {

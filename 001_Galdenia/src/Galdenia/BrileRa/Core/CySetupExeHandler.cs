@@ -98,7 +98,7 @@ namespace Galdenia.BrileRa.Core
             // A main product update passes no arguments at all, so setup runs without silent mode
             // or a custom path.
             if (!mainProdUpdate)
-                paramPath = "-skipbrilera -cysilentmode -custompath " + customPath;
+                paramPath = "-skipbrilera -cysilentmode -custompath \"" + customPath + "\"";
 
             // The working directory is switched to the setup file's folder before launch and
             // restored after the wait, so the change affects the whole process meanwhile.
@@ -140,9 +140,15 @@ namespace Galdenia.BrileRa.Core
             string uninstallString = CyReghandler.GetCyReghandler().GetUninstallationCommandLine(guid);
             char[] splitter = new char[] { '\"' };
             // Splitting on quotes expects a quoted executable path: for "C:\x\setup.exe" -u the
-            // parts are empty, the path, and " -u". An unquoted string leaves fewer than three
-            // parts and indexing throws.
+            // parts are empty, the path, and " -u". An unquoted string is split at its first
+            // space into the same three parts.
             string[] temp = uninstallString.Split(splitter);
+            if (temp.Length < 3)
+            {
+                int space = uninstallString.IndexOf(' ');
+                temp = (space < 0) ? new string[] { string.Empty, uninstallString, string.Empty }
+                    : new string[] { string.Empty, uninstallString.Substring(0, space), uninstallString.Substring(space) };
+            }
             ProcessStartInfo processInfo = new ProcessStartInfo(temp[1]);
             // Arguments are the text after the closing quote followed by the silent switch; the
             // leading space from the split is kept.

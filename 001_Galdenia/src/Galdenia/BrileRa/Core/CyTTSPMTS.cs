@@ -104,8 +104,7 @@ namespace Galdenia.BrileRa.Core
         /// </summary>
         public string ReleaseNotes
         {
-            // This returns the release-notes folder name, not the PDF file name.
-            get { return m_releaseNotes_Dir; }
+            get { return m_releaseNotes; }
         }
 
         /// <summary>

@@ -174,6 +174,11 @@ namespace Galdenia.BrileRa.Core
                 foreach (PackageRange rg in deps)
                 {
                     Package req = rg.Package;
+                    if (req == null)
+                    {
+                        Complain(this, "Bad dependency");
+                        return null;
+                    }
                     // The installed version has to fall inside the requested range. An installed
                     // package outside the range is still listed.
                     if (already.ContainsKey(req) && rg.IsContained(already[req]))
@@ -398,9 +403,11 @@ namespace Galdenia.BrileRa.Core
             // it.
             CheckDepGraph();
 
-            // GetDependencies returns null on a conflicting range, and the foreach below would
-            // then throw.
+            // GetDependencies returns null on a conflicting range, which it reports through Error;
+            // nothing is then added, and the dummy is still removed below.
             List<PackageRange> installed = GetDependencies(dummyPkg.VersionsList[0]);
+            if (installed == null)
+                installed = new List<PackageRange>();
 
             foreach (PackageRange p in installed)
             {

@@ -114,9 +114,8 @@ namespace Galdenia.BrileRa.Core
                 // it.
                 m_includeGroupStrings.Remove(e.Item.Name);
                 AddInclude(e.Item.Name);
-                // The handler is detached only when no group has been resolved, which depends on
-                // the resolved list and not on the pending names.
-                if (m_includeGroups.Count == 0)
+                // The handler is detached once no name is pending.
+                if (m_includeGroupStrings.Count == 0)
                 {
                     m_root.AddGroup -= new EventHandler<CyEventArgs<Group>>(m_root_AddGroup);
                 }

@@ -323,6 +323,11 @@ namespace Galdenia.BrileRa.Core
             {
                 CyErr error = new CyErr(err.Message);
             }
+            finally
+            {
+                if (localvalue != null)
+                    localvalue.Close();
+            }
             return path;
         }
 

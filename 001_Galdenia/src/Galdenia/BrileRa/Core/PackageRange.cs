@@ -88,7 +88,7 @@ namespace Galdenia.BrileRa.Core
             }
             // The result is built by name, so it goes through resolution again; it may come out
             // invalid if the minimum ends up above the maximum.
-            return new PackageRange(p1.m_owner, p1.Package.Name, minVersion, maxVersion);
+            return new PackageRange(p1.m_owner, p1.m_packageName, minVersion, maxVersion);
         }
         public Package Package
         {
@@ -128,17 +128,29 @@ namespace Galdenia.BrileRa.Core
         }
         private void ConvertPackageName()
         {
+            foreach (Package p in m_owner.GetAllPackages())
+            {
+                if (p.Name == m_packageName)
+                {
+                    m_package = p;
+                }
+            }
             if (m_package != null)
             {
                 ConvertVersions();
             }
-            
+            else
+            {
+                // A package the catalog has not read yet is found when the owner adds it.
+                m_owner.PackageAdded += new EventHandler<CyEventArgs<Package>>(m_owner_AddPackage);
+            }
         }
 
         private void m_owner_AddPackage(object sender, CyEventArgs<Package> e)
         {
             if (e.Item.Name == m_packageName)
             {
+                m_owner.PackageAdded -= new EventHandler<CyEventArgs<Package>>(m_owner_AddPackage);
                 m_package = e.Item;
                 ConvertVersions();
             }

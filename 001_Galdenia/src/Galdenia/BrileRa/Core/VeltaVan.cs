@@ -321,7 +321,7 @@ namespace Galdenia.BrileRa.Core
             }
 
             //Create suitaple folders for downloads.
-            m_brileraDownloadDirectory = Environment.SpecialFolder.CommonApplicationData.ToString();
+            m_brileraDownloadDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
             //Initialize catalog mgr.
             m_catalogMgr = new CyCatalogMgr(m_cmdParams.CurrentMirror, m_productID.ToString(), m_prequisiteMgr, m_installedDataMgr);

@@ -75,8 +75,16 @@ namespace NorleNo.Common.Base
             E data = edgeData;
             CyGraphEdge<N, E> edge = new CyGraphEdge<N, E>(data, m_edgeAllocId++, m_isDirected);
             m_edges.Add(edge);
-            edge.Source = u;
-            edge.Sink = v;
+            if (m_isDirected)
+            {
+                edge.Source = u;
+                edge.Sink = v;
+            }
+            else
+            {
+                edge.U = u;
+                edge.V = v;
+            }
             u.OutEdges.Add(edge);
             v.InEdges.Add(edge);
             return edge;
@@ -110,8 +118,8 @@ namespace NorleNo.Common.Base
             CyGraphEdge<N, E> e = m_edges[edgeId];
             if (e != null)
             {
-                e.Source.OutEdges.Remove(e);
-                e.Sink.InEdges.Remove(e);
+                (m_isDirected ? e.Source : e.U).OutEdges.Remove(e);
+                (m_isDirected ? e.Sink : e.V).InEdges.Remove(e);
                 m_edges[edgeId] = null;
             }
         }
@@ -225,7 +233,8 @@ namespace NorleNo.Common.Base
 
         public override string ToString()
         {
-            return "[" + GetType().Name + " id=" + Id + " data=" + m_data.ToString() + "]";
+            // Null data, as AddEdge(u, v) gives, shows as nothing.
+            return "[" + GetType().Name + " id=" + Id + " data=" + m_data + "]";
         }
     }
     #endregion

@@ -73,7 +73,8 @@ namespace NorleNo.Common.Base
 
             foreach (CyGraphNode<N,E> v in m_graph.Nodes)
             {
-                if (c[v.Id] == Color.WHITE)
+                // RemoveNodeById leaves a null in the node list.
+                if (v != null && c[v.Id] == Color.WHITE)
                 {
                     LinkedList<CyGraphNode<N, E>> nodeStack = new LinkedList<CyGraphNode<N, E>>();
                     nodeStack.AddFirst(v);
@@ -84,6 +85,9 @@ namespace NorleNo.Common.Base
 
         private void DfsVisit(LinkedList<CyGraphNode<N, E>> nodeStack, Color[] color)
         {
+            // The edge each node was last pushed through; the copy pushed last is the one popped
+            // first.
+            Dictionary<CyGraphNode<N, E>, CyGraphEdge<N, E>> pushedBy = new Dictionary<CyGraphNode<N, E>, CyGraphEdge<N, E>>();
             // The front of the linked list acts as the stack top. A grey node is pushed back
             // beneath its children and pops again only after all of them, which marks its finish
             // time.
@@ -105,6 +109,10 @@ namespace NorleNo.Common.Base
 
                     foreach (CyGraphEdge<N,E> e in v.OutEdges)
                     {
+                        // In an undirected graph the edge that led here leads straight back to the
+                        // grey parent; it is no cycle.
+                        if (!m_graph.IsDirected && pushedBy.ContainsKey(v) && pushedBy[v] == e)
+                            continue;
                         CyGraphNode<N,E> u = e.GetAdjacentNode(v);
                         // Edges are classified when the node is discovered, not when each child is
                         // reached. A white neighbour pushed here can turn grey or black through a
@@ -113,6 +121,7 @@ namespace NorleNo.Common.Base
                         {
                             if (OnVisitEdge != null)
                                 OnVisitEdge(this, e, EdgeType.TREE);
+                            pushedBy[u] = e;
                             nodeStack.AddFirst(u);
                         }
                         else if (color[u.Id] == Color.GREY)

@@ -36,6 +36,10 @@ namespace NorleNo.Common.Base.Controls
 
             //make the close button
             m_btnClose = new Button();
+            m_btnClose.Text = Resource1.CyStringViewerClose;
+            // Clicking it, like Escape, closes the modal dialog.
+            m_btnClose.DialogResult = DialogResult.Cancel;
+            m_form.CancelButton = m_btnClose;
             // Sized from the client area before anchoring, so later resizes keep the same gaps to
             // the edges.
             m_btnClose.Left = m_form.ClientSize.Width - m_btnClose.Width - 2 * BORDER;

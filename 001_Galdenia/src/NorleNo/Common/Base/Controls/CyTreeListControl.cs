@@ -716,9 +716,8 @@ namespace NorleNo.Common.Base.Controls
 
                 int col = m_header.HitTest(m_mouseDown.X);
 
-                // The check allows col to equal SubitemCount; GetCellIdx then turns the header
-                // column into a cell index.
-                if (col != -1 && col <= node.SubitemCount)
+                // GetCellIdx turns the header column into the index of the cell under it.
+                if (col != -1 && GetCellIdx(node, col) != -1)
                 {
                     col = GetCellIdx(node, col);
 
@@ -768,14 +767,13 @@ namespace NorleNo.Common.Base.Controls
 
                 int col = m_header.HitTest(e.X);
 
-                // The raw header column is stored before being turned into a cell index, and
-                // EditCurrentCell uses it to choose the cell.
-                m_currentCell = col;
-                if (col != -1 && col <= node.SubitemCount)
+                // EditCurrentCell uses the index of the cell under the click.
+                m_currentCell = GetCellIdx(node, col);
+                if (m_currentCell != -1)
                 {
                     Rectangle bounds = m_header.GetBounds(col);
 
-                    col = GetCellIdx(node, col);
+                    col = m_currentCell;
 
                     // if clicking the same cell, just go out of editing
                     if (node == m_editNode && col == m_editCell)
@@ -1020,7 +1018,7 @@ namespace NorleNo.Common.Base.Controls
                     e.Graphics.DrawLine(p, dx, e.Bounds.Top,
                         dx, e.Bounds.Bottom - 1);
 
-                    for (int k = j + node[i].ColSpan; j < k;
+                    for (int k = j + node[i].ColSpan; j < k && j < m_header.Count;
                         ++j)
                     {
                         dx += m_header[j].Width;
@@ -1277,15 +1275,17 @@ namespace NorleNo.Common.Base.Controls
         }
 
         /// <summary>
-        /// This turns a header column into the index of the cell that covers it, counting cells in
-        /// order, so spans are not added up. For example spans of 1, 2, 1 and column 1 give cell 1.
+        /// This turns a header column into the index of the cell that covers it, adding up the
+        /// spans. For example spans of 1, 2, 1 and column 2 give cell 1. A column that no cell
+        /// covers gives -1.
         /// </summary>
         private int GetCellIdx(CyTreeListViewNode node, int col)
         {
             int cell = -1;
-            for (int i = 0, j = 0; i <= col; ++i)
+            for (int j = 0; j <= col; )
             {
-                ++cell;
+                if (++cell == node.SubitemCount)
+                    return -1;
                 j += node[cell].ColSpan;
             }
             return cell;

@@ -409,7 +409,7 @@ namespace NorleNo.Common.Base.Controls
         public int TreeCellHeight
         {
             get { return m_tree.ItemHeight; }
-            set { m_tree.ItemHeight = value; }
+            set { CellHeight = value; }
         }
 
         public bool FullRowSelect
@@ -796,10 +796,12 @@ namespace NorleNo.Common.Base.Controls
                 // a valid position.
                 m_vertScrollVal = 0;
             }
-            //  If we scroll beyond the max length of the tree.
-            if (m_vertScrollVal > m_scrollableControl.VerticalScroll.Maximum)
+            //  If we scroll beyond the max length of the tree: the last page starts one page
+            //  before the end.
+            int lastPage = Math.Max(0, m_scrollableControl.VerticalScroll.Maximum - m_scrollableControl.VerticalScroll.LargeChange + 1);
+            if (m_vertScrollVal > lastPage)
             {
-                m_vertScrollVal = m_scrollableControl.VerticalScroll.Maximum;
+                m_vertScrollVal = lastPage;
             }
 
             //  Set the vertical scroll value.

@@ -192,6 +192,7 @@ namespace NorleNo.Common.Base.Controls
         public static Bitmap search = BrileRaGuiResource.search;
         public static String CyStringViewerWrap = "Word wrap";
         public static String CyStringViewerTitle = "String viewer";
+        public static String CyStringViewerClose = "Close";
         public static System.Drawing.Bitmap Expanded = Galdenia.BrileRa.Core.BrileRaGuiResource.minus;
         public static System.Drawing.Bitmap Collapsed = Galdenia.BrileRa.Core.BrileRaGuiResource.plus;
     }

@@ -308,6 +308,7 @@ namespace NorleNo.Common.Base.Controls
             }
 
             g.FillRectangle(brush, cellBounds);
+            brush.Dispose();
             // The text rectangle is narrowed by the image width so the text never runs under the
             // image at the right edge.
             if (this.OptionsImage != null)

@@ -25,7 +25,7 @@ namespace NorleNo.Common.Base.Controls
 
         /// <summary>
         /// Starts with no subitems. The child collection is built here while m_parent is still
-        /// null, so it gives its nodes a null ParentControl.
+        /// null; setting ParentControl passes the control on to it.
         /// </summary>
         public CyTreeListViewNode(int imageIndex, int selectedImageIndex)
             :
@@ -45,6 +45,7 @@ namespace NorleNo.Common.Base.Controls
             set
             {
                 m_parent = value;
+                m_collection.ParentControl = value;
             }
         }
 

@@ -29,6 +29,14 @@ namespace NorleNo.Common.Base.Controls
             this.m_parent = parent;
         }
 
+        /// <summary>
+        /// The control given to the nodes added from now on.
+        /// </summary>
+        internal CyTreeListControl ParentControl
+        {
+            set { m_parent = value; }
+        }
+
         public event EventHandler<CyNodeDeletingEventArgs> NodeDeleting
         {
             add
@@ -178,10 +186,14 @@ namespace NorleNo.Common.Base.Controls
         /// </summary>
         public virtual void Clear()
         {
-            m_collection.Clear();
-            // Raised with null args and no NodeDeleting, so Clear cannot be cancelled and handlers
-            // must allow null.
-            CyBasic.RaiseEvent(m_nodeDeleted, this, null, m_eventLock);
+            // As for one node, NodeDeleting may cancel; the args name no node.
+            CyNodeDeletingEventArgs cne = new CyNodeDeletingEventArgs(null);
+            CyBasic.RaiseEvent(m_nodeDeleting, this, cne, m_eventLock);
+            if (!cne.Cancel)
+            {
+                m_collection.Clear();
+                CyBasic.RaiseEvent(m_nodeDeleted, this, cne, m_eventLock);
+            }
         }
 
         /// <summary>
@@ -261,9 +273,8 @@ namespace NorleNo.Common.Base.Controls
         /// <param name="node"></param>
         public virtual void Insert(int index, CyTreeListViewNode node)
         {
-            // ParentControl is not set on inserted nodes, so they do not repaint until it is
-            // assigned.
             m_collection.Insert(index, node);
+            node.ParentControl = m_parent;
             CyBasic.RaiseEvent(m_nodeAdded, this, EventArgs.Empty, m_eventLock);
         }
 

@@ -341,8 +341,9 @@ namespace NorleNo.Common.Base.Controls
                 PerformResize(m_resizingColumn, deletaWidth);
             }
 
-            //raise events
-            CyColumnChangedArgs eventArgs = new CyColumnChangedArgs(m_resizingColumn, Width, deletaWidth, e.X, m_useResizingGuide);
+            //raise events; in guide mode the delta is not applied yet
+            CyColumnChangedArgs eventArgs = new CyColumnChangedArgs(m_resizingColumn,
+                m_columns[m_resizingColumn].Width + (m_useResizingGuide ? deletaWidth : 0), deletaWidth, e.X, m_useResizingGuide);
             CyBasic.RaiseEvent<CyColumnChangedArgs>(m_columnSizeChanging, this, eventArgs, m_lock);
 
             Refresh();
@@ -410,7 +411,7 @@ namespace NorleNo.Common.Base.Controls
                     GatherProportions();
 
                 //raise events
-                CyColumnChangedArgs eventArgs = new CyColumnChangedArgs(m_resizingColumn, Width, deletaWidth, e.X, m_useResizingGuide);
+                CyColumnChangedArgs eventArgs = new CyColumnChangedArgs(m_resizingColumn, m_columns[m_resizingColumn].Width, deletaWidth, e.X, m_useResizingGuide);
                 CyBasic.RaiseEvent<CyColumnChangedArgs>(m_columnSizeChanged, this, eventArgs, m_lock);
 
                 Invalidate();
@@ -538,10 +539,10 @@ namespace NorleNo.Common.Base.Controls
         private void PerformResize(int col, int delta)
         {
             // This uses m_resizingColumn rather than col. When proportions are kept, the next
-            // column loses what this one gains, so the total stays the same.
+            // column, if there is one, loses what this one gains, so the total stays the same.
             m_columns[m_resizingColumn].Width += delta;
 
-            if (m_maintainProportions)
+            if (m_maintainProportions && m_resizingColumn + 1 < m_columns.Length)
             {
                 m_columns[m_resizingColumn + 1].Width -= delta;
             }
