@@ -37,8 +37,7 @@ static partial class SetupStandIn
         int custom = Array.IndexOf(args, "-custompath");
         if ((custom >= 0) && (ProductFolder.Length > 0))
         {
-            // The path may hold spaces, and so come as several arguments.
-            string root = string.Join(" ", args, custom + 1, args.Length - custom - 1);
+            string root = args[custom + 1];
             Directory.CreateDirectory(Path.Combine(root, ProductFolder));
         }
         System.Threading.Thread.Sleep(1000 * int.Parse(Environment.GetEnvironmentVariable("SETUP_STUB_SECONDS") ?? "0"));

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Galdenia.BrileRa.Core;
 using Galdenia.Installerlibs;
@@ -74,6 +75,22 @@ namespace CY8CKIT149Installer.Tests
             Assert.False(Directory.Exists(Path.Combine(kit, "Code Examples")));
             Assert.False(File.Exists(Path.Combine(kit, "Updater/inst_data.dat")));
             Assert.Null(TestMachine.Registry(work, TestMachine.KitClient));
+        }
+
+        [Fact]
+        public void SilentUninstallKeepsAPackageThatCouldNotBeRemoved()
+        {
+            string work = TestMachine.NewFolder("uninstall-fails");
+            string output;
+            Assert.True(Run(work, "http", out output, "-cysilentmode", "-completeinstall") == 0, output);
+            // Windows Installer no longer knows the code examples' package: removing it fails.
+            TestMachine.Run("python3", "-c \"import json, sys; f = sys.argv[1]; db = json.load(open(f)); json.dump(dict((k, v) for k, v in db.items() if 'Blinking_LED.c' not in str(v['files'])), open(f, 'w'))\" \"" + Path.Combine(work, "registry/msiexec.json") + "\"");
+
+            Run(work, "http", out output, "-cysilentmode", "-uninstall", "-removeproduct");
+            string kit = TestMachine.KitFolder(work);
+            Assert.False(Directory.Exists(Path.Combine(kit, "Documents")));
+            Assert.Equal("Kit Code Examples", BrileRaSettings.Create(Path.Combine(kit, "Updater/inst_data.dat")).GetAllPackageData().Single().PackageName);
+            Assert.NotNull(TestMachine.Registry(work, TestMachine.KitClient));
         }
 
         [Fact]

@@ -50,6 +50,29 @@ namespace CY8CKIT149Installer.Tests
         }
 
         [Fact]
+        public void ASetupIsRemovedThroughItsUninstallCommandQuotedOrNot()
+        {
+            TestMachine.StartKit();
+            string uninstall = (IntPtr.Size == 8) ? @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall" : @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+            string folder = TestMachine.NewFolder("uninstall");
+            string log = Path.Combine(folder, "ran");
+            // The uninstaller: writes the file its first argument names.
+            File.WriteAllText(Path.Combine(folder, "setup.py"), "import sys; open(sys.argv[1], 'w').close()");
+            string arguments = Path.Combine(folder, "setup.py") + " " + log;
+            foreach (string command in new string[] { "\"/usr/bin/python3\" " + arguments + "1", "/usr/bin/python3 " + arguments + "2" })
+            {
+                string guid = Guid.NewGuid().ToString();
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(uninstall + @"\{" + guid + "}"))
+                {
+                    key.SetValue("UninstallString", command);
+                }
+                Assert.True(new CySetupExeHandler().UnInstall(string.Empty, guid));
+            }
+            Assert.True(File.Exists(log + "1"));
+            Assert.True(File.Exists(log + "2"));
+        }
+
+        [Fact]
         public void AddRemoveValuesAreWrittenIntoTheProductsKey()
         {
             TestMachine.StartKit();

@@ -58,6 +58,7 @@ namespace CY8CKIT149Installer.Tests
             string[] setups = File.ReadAllLines(Path.Combine(m_kit.Work, "setup.log"));
             Assert.Equal(3, setups.Length);
             Assert.All(setups, line => Assert.Contains("-skipbrilera -cysilentmode -custompath " + Path.Combine(m_kit.Work, "Program Files (x86)/Galdenia"), line));
+            Assert.True(Directory.Exists(Path.Combine(m_kit.Work, "Program Files (x86)/Galdenia/PSoC Creator/4.2/Updater")));
             // The Typical package is in the kit's folder, the optional one is not.
             Assert.True(File.Exists(Path.Combine(m_kit.KitFolder, "Documents/CY8CKIT-149_Kit_Guide.pdf")));
             Assert.False(Directory.Exists(Path.Combine(m_kit.KitFolder, "Code Examples")));

@@ -389,15 +389,17 @@ namespace Galdenia.BrileRa.Core
         #endregion
 
         /// <summary>
-        /// Only an empty UpdateMirror triggers the registry fallback; both mirrors and the
-        /// product's WebUpdateUrl then take the stored value, which may itself be null or empty.
+        /// Only an empty UpdateMirror triggers the registry fallback; the update mirror, the
+        /// product's WebUpdateUrl and a current mirror not given on the command line then take the
+        /// stored value, which may itself be null or empty.
         /// </summary>
         private void SetParameters()
         {
             if (BrileRaCommonData.UpdateMirror == string.Empty)
             {
-                BrileRaCommonData.CurrentMirror = CyReghandler.GetCyReghandler().GetUpdateUrl(ProductDetails.RegistryKey);
-                BrileRaCommonData.UpdateMirror = BrileRaCommonData.CurrentMirror;
+                BrileRaCommonData.UpdateMirror = CyReghandler.GetCyReghandler().GetUpdateUrl(ProductDetails.RegistryKey);
+                if (string.IsNullOrEmpty(BrileRaCommonData.CurrentMirror))
+                    BrileRaCommonData.CurrentMirror = BrileRaCommonData.UpdateMirror;
                 ProductDetails.WebUpdateUrl = BrileRaCommonData.UpdateMirror;
             }
         }
