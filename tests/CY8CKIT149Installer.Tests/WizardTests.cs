@@ -252,5 +252,23 @@ namespace CY8CKIT149Installer.Tests
             Assert.True(exitCode == 255, output);
             Assert.False(File.Exists(Path.Combine(TestMachine.KitFolder(work), "Updater/inst_data.dat")));
         }
+
+        [Fact]
+        public void CustomFirstInstallCountsThePrerequisitesAndTheKitsPackagesToDownload()
+        {
+            string work = TestMachine.NewFolder("custom");
+            string output;
+            int exitCode;
+            System.Environment.SetEnvironmentVariable("SETUP_STUB_SECONDS", "1");
+            try
+            {
+                exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Custom;Install Options>Next >;Custom Settings>Next >;License Agreement>I Accept;License Agreement>Next >;Installing>=6 packages to download, 36864 bytes;" + InstalledKit.FinishWithoutCommands, out output);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("SETUP_STUB_SECONDS", null);
+            }
+            Assert.True(exitCode == 0, output);
+        }
     }
 }
