@@ -258,16 +258,7 @@ namespace CY8CKIT149Installer.Tests
         {
             string work = TestMachine.NewFolder("custom");
             string output;
-            int exitCode;
-            System.Environment.SetEnvironmentVariable("SETUP_STUB_SECONDS", "1");
-            try
-            {
-                exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Custom;Install Options>Next >;Custom Settings>Next >;License Agreement>I Accept;License Agreement>Next >;Installing>=6 packages to download, 36864 bytes;" + InstalledKit.FinishWithoutCommands, out output);
-            }
-            finally
-            {
-                System.Environment.SetEnvironmentVariable("SETUP_STUB_SECONDS", null);
-            }
+            int exitCode = TestMachine.Start(work, "http", "Welcome to>Next >;Install Options>Custom;Install Options>Next >;Custom Settings>Next >;License Agreement>I Accept;License Agreement>Next >;Installing>=6 packages to download, 36864 bytes;" + InstalledKit.FinishWithoutCommands, out output);
             Assert.True(exitCode == 0, output);
         }
     }
