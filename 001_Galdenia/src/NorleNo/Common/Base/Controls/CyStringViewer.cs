@@ -23,7 +23,7 @@ namespace NorleNo.Common.Base.Controls
         {
             //make the form
             m_form = new Form();
-            m_form.Text = Resource1.CyStringViewerTitle;
+            m_form.Text = CyTreeListViewResource.CyStringViewerTitle;
             m_form.MinimizeBox = false;
             m_form.ShowIcon = false;
             m_form.ShowInTaskbar = false;
@@ -36,7 +36,7 @@ namespace NorleNo.Common.Base.Controls
 
             //make the close button
             m_btnClose = new Button();
-            m_btnClose.Text = Resource1.CyStringViewerClose;
+            m_btnClose.Text = CyTreeListViewResource.CyStringViewerClose;
             // Clicking it, like Escape, closes the modal dialog.
             m_btnClose.DialogResult = DialogResult.Cancel;
             m_form.CancelButton = m_btnClose;
@@ -49,7 +49,7 @@ namespace NorleNo.Common.Base.Controls
 
             //make wordwrap toggle
             m_chkWrap = new CheckBox();
-            m_chkWrap.Text = Resource1.CyStringViewerWrap;
+            m_chkWrap.Text = CyTreeListViewResource.CyStringViewerWrap;
             m_chkWrap.Checked = true;
             m_chkWrap.Left = BORDER;
             m_chkWrap.Top = m_btnClose.Top;

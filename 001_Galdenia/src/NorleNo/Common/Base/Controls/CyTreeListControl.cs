@@ -113,9 +113,9 @@ namespace NorleNo.Common.Base.Controls
 
         // default plus/minus expand/collapse button images
         private System.Drawing.Bitmap m_expandedImg =
-            NorleNo.Common.Base.Controls.Resource1.Expanded;
+            NorleNo.Common.Base.Controls.CyTreeListViewResource.Expanded;
         private System.Drawing.Bitmap m_collapsedImg =
-            NorleNo.Common.Base.Controls.Resource1.Collapsed;
+            NorleNo.Common.Base.Controls.CyTreeListViewResource.Collapsed;
         const int WM_ERASEBKGND = 20;
         
         /// <summary>

@@ -51,7 +51,7 @@ namespace NorleNo.Common.Base.Controls
         /// true.
         /// </summary>
         public CyTreeListViewButtonCell(string displayText, bool imageRequired)
-            : this(displayText, Color.Empty, Color.Empty, new Font(FontFamily.GenericSansSerif, 8.0F), true,imageRequired, Resource1.search)
+            : this(displayText, Color.Empty, Color.Empty, new Font(FontFamily.GenericSansSerif, 8.0F), true,imageRequired, CyTreeListViewResource.search)
         {           
         }
 
@@ -69,7 +69,7 @@ namespace NorleNo.Common.Base.Controls
             {
                 m_img = image;
                 // Turns magenta pixels see-through; this alters the passed bitmap itself, so every
-                // cell sharing it (such as Resource1.search) is affected.
+                // cell sharing it (such as CyTreeListViewResource.search) is affected.
                 m_img.MakeTransparent(Color.Magenta);
             }
 
@@ -183,10 +183,10 @@ namespace NorleNo.Common.Base.Controls
     /// <summary>
     /// Static images and strings shared by the cells; search is the default button image.
     /// </summary>
-    public class Resource1
+    public class CyTreeListViewResource
     {
 
-        public Resource1()
+        public CyTreeListViewResource()
         {
         }
         public static Bitmap search = BrileRaGuiResource.search;

@@ -703,7 +703,7 @@ namespace NorleNo.Common.Base.Controls
             this.m_text = text;
             if (strViewer)
             {
-                Bitmap b = Resource1.search;
+                Bitmap b = CyTreeListViewResource.search;
                 // Magenta pixels in the image are made transparent.
                 b.MakeTransparent(System.Drawing.Color.Magenta);
                 this.m_optionsImage = b;
