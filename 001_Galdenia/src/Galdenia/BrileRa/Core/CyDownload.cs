@@ -208,10 +208,10 @@ namespace Galdenia.BrileRa.Core
         {
             // When the server sends no length, TotalBytesToReceive is -1 and the percentage comes
             // out negative.
-            double pctg = (double)e.BytesReceived / (double)e.TotalBytesToReceive;
+            double pctg = (double)e.BytesReceived / e.TotalBytesToReceive;
             // Bytes per second since the timer started; 2,000,000 bytes after 4 s gives a speed of
             // 500,000.
-            double speed = (double)e.BytesReceived / m_downloadTimer.Elapsed.TotalSeconds;
+            double speed = e.BytesReceived / m_downloadTimer.Elapsed.TotalSeconds;
             pctg *= 100;
 
             //Update progress

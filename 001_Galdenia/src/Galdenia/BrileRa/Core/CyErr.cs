@@ -219,17 +219,17 @@ namespace Galdenia.BrileRa.Core
             CyErr a = this;
             CyErr b = (CyErr)obj;
 
-            if ((object)b == (object)null)
+            if ((object)b == null)
                 return false;
 
-            string exceptionString1 = ((object)a.m_exception) == null ? "" : a.m_exception.ToString();
-            string exceptionString2 = ((object)b.m_exception) == null ? "" : b.m_exception.ToString();
+            string exceptionString1 = a.m_exception == null ? "" : a.m_exception.ToString();
+            string exceptionString2 = b.m_exception == null ? "" : b.m_exception.ToString();
 
             // Stack traces take part in equality, so two errors with the same id and message
             // raised from different places are not equal; only the shared Ok instance reliably
             // equals CyErr.Ok.
-            string stackString1 = ((object)a.m_trace) == null ? "" : a.m_trace.ToString();
-            string stackString2 = ((object)b.m_trace) == null ? "" : b.m_trace.ToString();
+            string stackString1 = a.m_trace == null ? "" : a.m_trace.ToString();
+            string stackString2 = b.m_trace == null ? "" : b.m_trace.ToString();
 
             return (
                 a.m_errId == b.m_errId &&
@@ -241,8 +241,8 @@ namespace Galdenia.BrileRa.Core
 
         public override int GetHashCode()
         {
-            string exceptionString = ((object)m_exception) == null ? "" : m_exception.ToString();
-            string stackString = ((object)m_trace) == null ? "" : m_trace.ToString();
+            string exceptionString = m_exception == null ? "" : m_exception.ToString();
+            string stackString = m_trace == null ? "" : m_trace.ToString();
 
             // m_msg is never null through the public constructors; the protected constructor
             // allows a null message, and then this throws.
@@ -255,9 +255,9 @@ namespace Galdenia.BrileRa.Core
         public static bool operator ==(CyErr a, CyErr b)
         {
             // The object casts stop these operators from calling themselves recursively.
-            if ((object)a == (object)null)
+            if ((object)a == null)
             {
-                if ((object)b == (object)null)
+                if ((object)b == null)
                     return true;
                 return false;
             }
@@ -269,9 +269,9 @@ namespace Galdenia.BrileRa.Core
 
         public static bool operator !=(CyErr a, CyErr b)
         {
-            if ((object)a == (object)null)
+            if ((object)a == null)
             {
-                if ((object)b == (object)null)
+                if ((object)b == null)
                     return false;
                 return true;
             }
