@@ -95,8 +95,7 @@ namespace Galdenia.BrileRa.Core
             }
             catch (Exception e)
             {
-                CyErr err = new CyErr(e);
-                return err;
+                return new CyErr(e);
             }
             return CyErr.Ok;
         }
@@ -163,8 +162,7 @@ namespace Galdenia.BrileRa.Core
                             object data = formatter.Deserialize(fs);
                             if (data is BrileRaSettings)
                             {
-                                BrileRaSettings isvData = data as BrileRaSettings;
-                                return isvData;
+                                return data as BrileRaSettings;
                             }
                         }
                     }

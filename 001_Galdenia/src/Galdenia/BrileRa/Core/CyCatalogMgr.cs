@@ -200,16 +200,14 @@ namespace Galdenia.BrileRa.Core
         /// <returns></returns>
         public CyErr UpdateCatalogInformation()
         {
-            CyErr myJob = HandleCatalogDownload();
-            return myJob;
+            return HandleCatalogDownload();
         }
 
         public CyErr DownloadPrerequisiteCatalog(string sourceLocation, string destlocation)
         {
             m_downloadQueue.Clear();
             m_downloadQueue.Enqueue(sourceLocation);
-            CyErr myJob = this.HandleFileDownload(false);
-            return myJob;
+            return this.HandleFileDownload(false);
         }
 
         /// <summary>
@@ -256,8 +254,7 @@ namespace Galdenia.BrileRa.Core
         /// <returns>CyCatalogData object</returns>
         public CyCatalogData GetPrerequisiteCatalog(string productID)
         {
-            CyCatalogData myData = m_catalogInformation[productID];
-            return myData;
+            return m_catalogInformation[productID];
         }
 
         public List<PackageVersion> GetInstallationPackages()

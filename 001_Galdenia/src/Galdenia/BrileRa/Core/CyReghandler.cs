@@ -503,8 +503,7 @@ namespace Galdenia.BrileRa.Core
             }
             catch (Exception e)
             {
-                CyErr error = new CyErr(e);
-                return error;
+                return new CyErr(e);
             }
 
             return CyErr.Ok;
