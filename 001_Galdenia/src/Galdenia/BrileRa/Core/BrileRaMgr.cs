@@ -918,7 +918,7 @@ namespace Galdenia.BrileRa.Core
 			}
 			else
 			{
-				Environment.Exit(5);
+				Environment.Exit((int)BrileRaReturnCode.UN_INSTALLSETUP);
 			}
 		}
 

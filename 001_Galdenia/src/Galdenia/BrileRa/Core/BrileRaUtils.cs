@@ -142,7 +142,7 @@ namespace Galdenia.BrileRa.Core
             if (currentProcs.Length > 1)
             {
                 FindAndLaunchWindow();
-                Environment.Exit(-1);
+                Environment.Exit((int)BrileRaReturnCode.CANCELLED);
             }
         }
 

@@ -137,7 +137,7 @@ namespace Galdenia.BrileRa.Core
         {
             WriteString(m_errorFilePath, errordata);
             // Exit code 2 marks an error; the process ends even if the write failed.
-            Environment.Exit(2);
+            Environment.Exit((int)CyUpdateManagerReturnCode.ERROR);
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace Galdenia.BrileRa.Core
         public void WriteNewProduct(string newProducts)
         {
             // The product text is not written; this only ends the process with exit code 1.
-            Environment.Exit(1);
+            Environment.Exit((int)CyUpdateManagerReturnCode.UPDATE);
         }
 
         /// <summary>
@@ -234,11 +234,11 @@ namespace Galdenia.BrileRa.Core
             {
                 // Exit code 1 signals that the main product has an update, 0 that it has none;
                 // neither depends on the products list.
-                Environment.Exit(1);
+                Environment.Exit((int)CyUpdateManagerReturnCode.UPDATE);
             }
             else
             {
-                Environment.Exit(0);
+                Environment.Exit((int)CyUpdateManagerReturnCode.NO_UPDATE);
             }
             // Reached only if Environment.Exit returns, which it does not normally do.
             return true;
