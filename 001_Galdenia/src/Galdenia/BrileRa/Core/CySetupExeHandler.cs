@@ -106,7 +106,7 @@ namespace Galdenia.BrileRa.Core
             // Process.Start can return null when no new process is started, which would fail at
             // WaitForExit.
             Process launchExe = Process.Start(fileName, paramPath);
-            //If mainProduepUupdate, then update archive, install file and then exit.
+            //If mainProdUpdate, then update archive, install file and then exit.
             if (mainProdUpdate)
                 Environment.Exit(0);
 
