@@ -116,8 +116,8 @@ namespace Galdenia.BrileRa.Core
 		{
 			if (productId == "0")
 			{
-				ICyInstProd theseCommonControls = m_prereqMgr.GetPrerequisiteFromProductID(productId);
-				m_msiWrapper.SetTargetDir(theseCommonControls.TargetDirPath, theseCommonControls.TargetDirValue);
+				ICyInstProd prerequisite = m_prereqMgr.GetPrerequisiteFromProductID(productId);
+				m_msiWrapper.SetTargetDir(prerequisite.TargetDirPath, prerequisite.TargetDirValue);
 			}
 			else if (productId == m_product.ProductID)
 			{

@@ -817,11 +817,11 @@ namespace Galdenia.BrileRa.Core
                 CyProductPackage prodPkg = null;
                 if (node[2] is CyTreeListViewCheckBoxCell)
                 {
-                    CyTreeListViewCheckBoxCell celltemp = node[2] as CyTreeListViewCheckBoxCell;
+                    CyTreeListViewCheckBoxCell checkBoxCell = node[2] as CyTreeListViewCheckBoxCell;
 
-                    if (celltemp.Checked)
+                    if (checkBoxCell.Checked)
                     {
-                        PackageVersion pkgVer = celltemp.Tag as PackageVersion;
+                        PackageVersion pkgVer = checkBoxCell.Tag as PackageVersion;
                         string version;
 
                         if (installedPkgs.TryGetValue(pkgVer.Owner.PackageID, out version) && version == pkgVer.Version.ToString())
@@ -1007,10 +1007,10 @@ namespace Galdenia.BrileRa.Core
                         CyProductPackage prodPkg = null;
                         if (node[2] is CyTreeListViewCheckBoxCell)
                         {
-                            CyTreeListViewCheckBoxCell celltemp = node[2] as CyTreeListViewCheckBoxCell;
-                            if (celltemp.Checked)
+                            CyTreeListViewCheckBoxCell checkBoxCell = node[2] as CyTreeListViewCheckBoxCell;
+                            if (checkBoxCell.Checked)
                             {
-                                PackageVersion pkgVer = celltemp.Tag as PackageVersion;
+                                PackageVersion pkgVer = checkBoxCell.Tag as PackageVersion;
                                 prodPkg = new CyProductPackage(pkgVer, product.ProductID);
                                 details.AddProduct(prodPkg);
                                 m_downloadOperations.Add(pkgVer.Url.ToString(), product.ProductID);
@@ -1076,13 +1076,13 @@ namespace Galdenia.BrileRa.Core
         /// <param name="nodes"></param>
         private void SelectCheckBoxes(CyTreeListViewNode nodes)
         {
-            CyTreeListViewCheckBoxCell celltemp;
+            CyTreeListViewCheckBoxCell checkBoxCell;
             foreach (CyTreeListViewNode node in nodes.Nodes)
             {
                 if (node[2] is CyTreeListViewCheckBoxCell)
                 {
-                    celltemp = node[2] as CyTreeListViewCheckBoxCell;                  
-                    celltemp.Checked = true;
+                    checkBoxCell = node[2] as CyTreeListViewCheckBoxCell;                  
+                    checkBoxCell.Checked = true;
                 }
             }
 
