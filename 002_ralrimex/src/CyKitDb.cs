@@ -682,13 +682,13 @@ namespace ralrimex
                 m_installPath = Application.ExecutablePath;
                 return;
             }
-            Dictionary<string, CyRegistryEntry> diccy = CyReghandler.GetCyReghandler().GetInstallationData(ProductGuid.ToString());
-            if (diccy != null)
+            Dictionary<string, CyRegistryEntry> installData = CyReghandler.GetCyReghandler().GetInstallationData(ProductGuid.ToString());
+            if (installData != null)
             {
                 CyRegistryEntry keyData = null;
                 // Otherwise the installerpath value recorded under ProductGuid is used. When it is
                 // missing, the path is derived from the exe location.
-                if (diccy.TryGetValue(REG_PATH, out keyData))
+                if (installData.TryGetValue(REG_PATH, out keyData))
                 {
                     m_installPath = keyData.RegistryValue.ToString();
                     return;

@@ -449,9 +449,9 @@ namespace ralrimex
       					if (File.Exists(productFile[0]) && new FileInfo(productFile[0]).Extension == ".exe")
       					{
       						currentDirectory = new FileInfo(productFile[0]).Directory.FullName;
-      						CyLaunchApplicationCommand launchNew = new CyLaunchApplicationCommand(EXE, currentDirectory,
+      						CyLaunchApplicationCommand launchCommand = new CyLaunchApplicationCommand(EXE, currentDirectory,
       						                                                                      "Launch " + ProductName);
-      						m_onFinishCommands.Add(launchNew);
+      						m_onFinishCommands.Add(launchCommand);
       					}
       				}
       				catch
@@ -460,16 +460,16 @@ namespace ralrimex
       			}
       			else
       			{
-      				string[] launchprd = new string[1];
+      				string[] productFile = new string[1];
       				currentDirectory = TargetDirPath;
-      				launchprd = Directory.GetFiles(currentDirectory, EXE, SearchOption.AllDirectories);
+      				productFile = Directory.GetFiles(currentDirectory, EXE, SearchOption.AllDirectories);
       				try
       				{
-      					if (File.Exists(launchprd[0]) && new FileInfo(launchprd[0]).Extension == ".exe")
+      					if (File.Exists(productFile[0]) && new FileInfo(productFile[0]).Extension == ".exe")
       					{
-      						CyLaunchApplicationCommand launchNew3 = new CyLaunchApplicationCommand(EXE, currentDirectory,
+      						CyLaunchApplicationCommand launchCommand = new CyLaunchApplicationCommand(EXE, currentDirectory,
       						                                                                       "Launch " + ProductName);
-      						m_onFinishCommands.Add(launchNew3);
+      						m_onFinishCommands.Add(launchCommand);
       					}
       				}
       				catch
@@ -482,17 +482,17 @@ namespace ralrimex
       		}
       		if (ReleaseNotes != string.Empty)
       		{
-      			string[] product3File = new string[1];
+      			string[] releaseNotesFile = new string[1];
       			currentDirectory = TargetDirPath;
-      			product3File = Directory.GetFiles(currentDirectory, ReleaseNotes, SearchOption.AllDirectories);
+      			releaseNotesFile = Directory.GetFiles(currentDirectory, ReleaseNotes, SearchOption.AllDirectories);
       			try
       			{
-      				if (File.Exists(product3File[0]) && new FileInfo(product3File[0]).Extension == ".pdf")
+      				if (File.Exists(releaseNotesFile[0]) && new FileInfo(releaseNotesFile[0]).Extension == ".pdf")
       				{
-      					currentDirectory = new FileInfo(product3File[0]).Directory.FullName;
-      					CyLaunchApplicationCommand launchNew2 = new CyLaunchApplicationCommand(ReleaseNotes, currentDirectory,
+      					currentDirectory = new FileInfo(releaseNotesFile[0]).Directory.FullName;
+      					CyLaunchApplicationCommand releaseNotesCommand = new CyLaunchApplicationCommand(ReleaseNotes, currentDirectory,
       					                                                                       "View Release Notes");
-      					m_onFinishCommands.Add(launchNew2);
+      					m_onFinishCommands.Add(releaseNotesCommand);
       					currentCount++;
       				}
       			}
@@ -503,9 +503,9 @@ namespace ralrimex
       		if (USERGUIDE != string.Empty)
       		{
       			currentDirectory = TargetDirPath;
-      			CyLaunchApplicationCommand launchNew5 = new CyLaunchApplicationCommand(USERGUIDE, currentDirectory,
+      			CyLaunchApplicationCommand userGuideCommand = new CyLaunchApplicationCommand(USERGUIDE, currentDirectory,
       			                                                                       "View User Guide");
-      			m_onFinishCommands.Add(launchNew5);
+      			m_onFinishCommands.Add(userGuideCommand);
       			currentCount++;
       		}
 
@@ -513,9 +513,9 @@ namespace ralrimex
       		if (QSTARTGUIDE != string.Empty && currentCount < 3)
       		{
       			currentDirectory = TargetDirPath;
-      			CyLaunchApplicationCommand launchNew6 = new CyLaunchApplicationCommand(EXE, currentDirectory,
+      			CyLaunchApplicationCommand quickStartGuideCommand = new CyLaunchApplicationCommand(EXE, currentDirectory,
       			                                                                       "View Quick Start Guide");
-      			m_onFinishCommands.Add(launchNew6);
+      			m_onFinishCommands.Add(quickStartGuideCommand);
       			currentCount++;
       		}
       		if (OpenDir && currentCount < 3)
