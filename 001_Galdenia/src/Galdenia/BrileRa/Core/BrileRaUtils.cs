@@ -1371,7 +1371,7 @@ namespace Galdenia.BrileRa.Core
                     // would make Replace turn "C:\Program Files (x86)\X" into "C:\Program Files
                     // (x86) (x86)\X".
                     if (appDir.Contains(x86Path)) 
-                        appDir = appDir = Path.GetDirectoryName(Path.GetDirectoryName(Application.ExecutablePath));
+                        appDir = Path.GetDirectoryName(Path.GetDirectoryName(Application.ExecutablePath));
                     // .NET framework only passes the ProgramFiles folder to x86 installations.
                     else if (appDir.Contains(x64Path)) appDir = appDir.Replace(x64Path, x86Path);
                 }
