@@ -1009,7 +1009,7 @@ namespace ralrimex
             // The x86 test must come first. The plain Program Files path is a prefix of the x86
             // one, so testing it first would also match x86 paths.
             if (targetDir.Contains(x86Env))
-              targetDir = targetDir = Path.GetDirectoryName(Path.GetDirectoryName(Application.ExecutablePath));
+              targetDir = Path.GetDirectoryName(Path.GetDirectoryName(Application.ExecutablePath));
             else if (targetDir.Contains(x64Env))
               targetDir = targetDir.Replace(x64Env, x86Env);
           }

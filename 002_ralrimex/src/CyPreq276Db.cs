@@ -1070,7 +1070,7 @@ namespace ralrimex
                     // would be rewritten and get a second " (x86)".
                     if (installDir.Contains(ProgramFiles86))
                     {
-                        installDir = installDir = Path.GetDirectoryName(Path.GetDirectoryName(actualInstallDir));
+                        installDir = Path.GetDirectoryName(Path.GetDirectoryName(actualInstallDir));
                     }
                     else if (installDir.Contains(ProgramFilesx64))
                     {

@@ -710,25 +710,25 @@ namespace ralrimex
 
 
                 // Get the system specific program files and get the software installation path
-                string encompassDir;
+                string programFilesDir;
                 if (BrileRaUtils.GetUtils().IsOS64bit())
                 {
                     try
                     {
-                        encompassDir = System.Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+                        programFilesDir = System.Environment.GetEnvironmentVariable("ProgramFiles(x86)");
                     }
                     catch
                     {
-                        encompassDir = string.Empty;
+                        programFilesDir = string.Empty;
                     }
                 }
                 else
                 {
-                    encompassDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
+                    programFilesDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
                 }
 
                 // For example, "C:\Program Files (x86)\Galdenia\PSoC Creator\4.2" on a 64-bit OS.
-                string fallsInstDir = Path.Combine(encompassDir, @"Galdenia\" + PRODUCT_NAME + @"\" + PRODUCTMAJORVERSION);
+                string fallsInstDir = Path.Combine(programFilesDir, @"Galdenia\" + PRODUCT_NAME + @"\" + PRODUCTMAJORVERSION);
                 string installer = "PSoCCreatorInstaller.exe";
                 //Look for falls installer inside of it
                 if (Directory.Exists(fallsInstDir))
@@ -1095,8 +1095,8 @@ namespace ralrimex
         public bool HandleCreatorToolsIni(bool delete)
         {
             // install IsOs64bits folder.
-            string encompassDir = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-            string encompassDir1 = Environment.GetEnvironmentVariable("ProgramFiles");
+            string programFilesX86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+            string programFiles = Environment.GetEnvironmentVariable("ProgramFiles");
             string TOOLSINI = "TOOLS.INI";
             string TOOLSINI_TEMP = "_TOOLS.INI";
             string keil62Dir = @"PSoC Creator\import\keil\pk51\9.51";
@@ -1120,17 +1120,17 @@ namespace ralrimex
                     // Check the x86 folder first. On a 64-bit OS the plain Program Files path is a
                     // prefix of the x86 one, so testing it first would also match paths already
                     // under Program Files (x86).
-                    if (rootDir.Contains(encompassDir))
+                    if (rootDir.Contains(programFilesX86))
                     {
-                        rootDir = rootDir = Path.GetDirectoryName(Path.GetDirectoryName(Application.ExecutablePath)); //getting it from the running executable.
+                        rootDir = Path.GetDirectoryName(Path.GetDirectoryName(Application.ExecutablePath)); //getting it from the running executable.
                     }
                     // replace to x86 path.
-                    else if (rootDir.Contains(encompassDir1))
+                    else if (rootDir.Contains(programFiles))
                     {
                         // Moves the root from Program Files to Program Files (x86). For example,
                         // "C:\Program Files\Galdenia\PSoC Creator\4.2" becomes "C:\Program Files
                         // (x86)\Galdenia\PSoC Creator\4.2".
-                        rootDir = rootDir.Replace(encompassDir1, encompassDir);
+                        rootDir = rootDir.Replace(programFiles, programFilesX86);
                     }
                 }
             }
