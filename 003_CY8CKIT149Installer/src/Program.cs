@@ -68,7 +68,7 @@ namespace CY8CKIT149Installer
             catch (Exception)
             {
                 //catches exceptions which may be thrown during installations. 
-                Environment.Exit(1); // Failure exit code
+                Environment.Exit((int)BrileRaReturnCode.ERROR);
             }
         }
     }
