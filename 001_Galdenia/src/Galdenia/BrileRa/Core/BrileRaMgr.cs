@@ -592,12 +592,12 @@ namespace Galdenia.BrileRa.Core
 
 		private void UpdateUninstallRollbackData(CyProductPackage package, string productId, string packageId)
 		{
-			ICyInstProd instProdcdef = m_prereqMgr.GetProductDetails(productId);
-			string filepath = Path.Combine(instProdcdef.FileDownloadPath, package.MsiName);
+			ICyInstProd productDetails = m_prereqMgr.GetProductDetails(productId);
+			string filepath = Path.Combine(productDetails.FileDownloadPath, package.MsiName);
 			if (File.Exists(filepath) == false)
 			{
 
-				string cylperpath = Path.GetDirectoryName(instProdcdef.ProductInstallPath);
+				string cylperpath = Path.GetDirectoryName(productDetails.ProductInstallPath);
 				string downloadPath = Path.Combine(cylperpath, GetDownloadPath(productId));
 				filepath = Path.Combine(downloadPath, package.MsiName);
 			}

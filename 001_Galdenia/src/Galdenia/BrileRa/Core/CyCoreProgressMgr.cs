@@ -15,7 +15,7 @@ namespace Galdenia.BrileRa.Core
         /// reader can see counters taken at slightly different moments.
         /// </summary>
         object m_lockObj = new object();
-        object m_downloadSpeecLockObj = new object();
+        object m_downloadSpeedLockObj = new object();
         object m_packageDownloadedLockObj = new object();
         object m_packageSizeLockObj = new object();
         int m_progressPercentage;
@@ -103,14 +103,14 @@ namespace Galdenia.BrileRa.Core
         {
             get
             {
-                lock (m_downloadSpeecLockObj)
+                lock (m_downloadSpeedLockObj)
                 {
                     return m_downloadSpeed;
                 }
             }
             set
             {
-                lock (m_downloadSpeecLockObj)
+                lock (m_downloadSpeedLockObj)
                 {
                     m_downloadSpeed = value;
                 }
