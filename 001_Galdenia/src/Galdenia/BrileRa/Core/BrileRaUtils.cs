@@ -441,7 +441,7 @@ namespace Galdenia.BrileRa.Core
         /// Adds an instance of every type, in every assembly already loaded, that implements an
         /// interface named interfaceName.
         /// </summary>
-        public void GetInterface<T>(string interfaceName, ref List<T> instacnes)
+        public void GetInterface<T>(string interfaceName, ref List<T> instances)
         {
             Type[] typeList = null;
             Assembly[] currentAssemblies = AppDomain.CurrentDomain.GetAssemblies();
@@ -474,7 +474,7 @@ namespace Galdenia.BrileRa.Core
                                     new CyErr(e);
                                 }
                                 if (instance != null)
-                                    instacnes.Add(instance);
+                                    instances.Add(instance);
                             }
                         }
                     }

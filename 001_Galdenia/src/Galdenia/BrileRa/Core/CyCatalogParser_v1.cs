@@ -448,7 +448,7 @@ namespace Galdenia.BrileRa.Core
             bool isTypical;
             string packageId;
             bool isExternalApp = false;
-            bool testBool = false;
+            bool isMandatory = false;
             Package package;
 
             
@@ -471,7 +471,7 @@ namespace Galdenia.BrileRa.Core
                 // defaults to false if missing or unparsable.
                 isTypical = bool.Parse(this.m_reader.GetAttribute(Typical));
                 packageId = this.m_reader.GetAttribute(PackageID);
-                bool.TryParse(this.m_reader.GetAttribute(Mandatory), out testBool);
+                bool.TryParse(this.m_reader.GetAttribute(Mandatory), out isMandatory);
                 // ExternalApp is only looked at when more than three attributes are present; a
                 // missing or invalid value leaves it false instead of failing.
                 if (this.m_reader.AttributeCount > 3)
@@ -490,7 +490,7 @@ namespace Galdenia.BrileRa.Core
                     m_catalogInfo.IsExternalPackageAvialable = true;
                 }
                 this.m_reader.ReadStartElement(Package);
-                package = new Package(packageName, isTypical, ReadDescription(), packageId, isExternalApp, testBool);
+                package = new Package(packageName, isTypical, ReadDescription(), packageId, isExternalApp, isMandatory);
                 this.ReadRequiredLicenses(package);
                 package.Add(this.ReadDependencyInfo());
                 ReadVersions(package);

@@ -468,7 +468,7 @@ namespace Galdenia.BrileRa.Core
         private void UpdateMirrorInfo()
         {
             string installCatalogLocation;
-            string areYouWithUsGot404;
+            string cdCatalogLocation;
 
             try
             {
@@ -485,10 +485,10 @@ namespace Galdenia.BrileRa.Core
                     }
                     else
                     {
-                        areYouWithUsGot404 = Path.Combine(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(BrileRaCommonData.CurrentMirror)), CDPATH), CATALOG_NAME);
-                        if (File.Exists(areYouWithUsGot404))
+                        cdCatalogLocation = Path.Combine(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(BrileRaCommonData.CurrentMirror)), CDPATH), CATALOG_NAME);
+                        if (File.Exists(cdCatalogLocation))
                         {
-                            m_currentMirror = areYouWithUsGot404;
+                            m_currentMirror = cdCatalogLocation;
                         }
                     }
                 }

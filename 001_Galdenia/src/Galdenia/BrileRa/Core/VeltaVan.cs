@@ -339,8 +339,8 @@ namespace Galdenia.BrileRa.Core
                 // CyLiveUpdateHandler; errors are logged and not rethrown.
                 if (m_cmdParams.Operation == BrileRaOperation.CHECK_FOR_UPDATES)
                 {
-                    CyLiveUpdateHandler hander = new CyLiveUpdateHandler(m_cmdParams.CommandLineParameters);
-                    CheckSilentlyForUpdate(hander);
+                    CyLiveUpdateHandler handler = new CyLiveUpdateHandler(m_cmdParams.CommandLineParameters);
+                    CheckSilentlyForUpdate(handler);
                 }
             }
             catch (Exception err)

@@ -332,18 +332,18 @@ namespace NorleNo.Common.Base.Controls
             }
 
             //get delta width
-            int deletaWidth = e.X - m_resizeX;
+            int deltaWidth = e.X - m_resizeX;
 
             // Live resizing; in guide mode only the event fires, and the width is applied when the
             // mouse is released.
             if (!m_useResizingGuide)    //perform resize
             {
-                PerformResize(m_resizingColumn, deletaWidth);
+                PerformResize(m_resizingColumn, deltaWidth);
             }
 
             //raise events; in guide mode the delta is not applied yet
             CyColumnChangedArgs eventArgs = new CyColumnChangedArgs(m_resizingColumn,
-                m_columns[m_resizingColumn].Width + (m_useResizingGuide ? deletaWidth : 0), deletaWidth, e.X, m_useResizingGuide);
+                m_columns[m_resizingColumn].Width + (m_useResizingGuide ? deltaWidth : 0), deltaWidth, e.X, m_useResizingGuide);
             CyBasic.RaiseEvent<CyColumnChangedArgs>(m_columnSizeChanging, this, eventArgs, m_lock);
 
             Refresh();
@@ -399,19 +399,19 @@ namespace NorleNo.Common.Base.Controls
             if (m_resizingColumn != INVALID_COL)
             {
                 //get delta width
-                int deletaWidth = e.X - m_resizeX;
+                int deltaWidth = e.X - m_resizeX;
                 // In live mode the deltas were already applied during the drag, so applying this
                 // one again would double them.
                 if (m_useResizingGuide)
                 {
-                    PerformResize(m_resizingColumn, deletaWidth);
+                    PerformResize(m_resizingColumn, deltaWidth);
                 }
 
                 if( m_maintainProportions )
                     GatherProportions();
 
                 //raise events
-                CyColumnChangedArgs eventArgs = new CyColumnChangedArgs(m_resizingColumn, m_columns[m_resizingColumn].Width, deletaWidth, e.X, m_useResizingGuide);
+                CyColumnChangedArgs eventArgs = new CyColumnChangedArgs(m_resizingColumn, m_columns[m_resizingColumn].Width, deltaWidth, e.X, m_useResizingGuide);
                 CyBasic.RaiseEvent<CyColumnChangedArgs>(m_columnSizeChanged, this, eventArgs, m_lock);
 
                 Invalidate();
