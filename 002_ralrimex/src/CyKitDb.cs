@@ -469,17 +469,17 @@ namespace ralrimex
                 err = CreateOnFinishCommands();
             }
 
-            bool nDesktopShortcutExists = false;
-            foreach (BrileRaCommand cymd in m_onFinishCommands)
+            bool desktopShortcutExists = false;
+            foreach (BrileRaCommand command in m_onFinishCommands)
             {
-                if (cymd.GetType() == typeof(CyAddDesktopShortcut))
+                if (command.GetType() == typeof(CyAddDesktopShortcut))
                 {
-                    nDesktopShortcutExists = true;
+                    desktopShortcutExists = true;
                 }
             }
             // A shortcut is created directly only when no CyAddDesktopShortcut is queued and
             // SHORTCUT is non-empty, which avoids creating it twice.
-            if (false == nDesktopShortcutExists)
+            if (false == desktopShortcutExists)
             {
                 if (SHORTCUT != string.Empty)
                 {

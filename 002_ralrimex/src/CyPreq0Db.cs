@@ -463,15 +463,15 @@ namespace ralrimex
 
                 if (ReleaseNotes != string.Empty)
                 {
-                    string[] dfiles = new string[1];
+                    string[] releaseNotesFiles = new string[1];
                     startPath = TargetDirPath;
 
                     // If no release notes PDF is found, files[0] throws. The outer catch then
                     // returns an error, and the commands after this point are not added.
-                    dfiles = Directory.GetFiles(startPath, ReleaseNotes, SearchOption.AllDirectories);
-                    if (File.Exists(dfiles[0]) && new FileInfo(dfiles[0]).Extension == ".pdf")
+                    releaseNotesFiles = Directory.GetFiles(startPath, ReleaseNotes, SearchOption.AllDirectories);
+                    if (File.Exists(releaseNotesFiles[0]) && new FileInfo(releaseNotesFiles[0]).Extension == ".pdf")
                     {
-                        startPath = new FileInfo(dfiles[0]).Directory.FullName;
+                        startPath = new FileInfo(releaseNotesFiles[0]).Directory.FullName;
                         CyLaunchApplicationCommand releaseNote = new CyLaunchApplicationCommand(ReleaseNotes, startPath, "View Release Notes");
                         m_onFinishCommands.Add(releaseNote);
                         count++;

@@ -526,9 +526,9 @@ namespace ralrimex
       			currentCount++;
       		}
       		// The update-manager entry is always added, with its checkbox on by default.
-      		CyLaunchUpdateApplicationCommand launchUpate = new CyLaunchUpdateApplicationCommand(UPDATEEXE, "Launch Update Manager");
-      		launchUpate.EnableDefaultCheckBoxState();
-      		m_onFinishCommands.Add(launchUpate);
+      		CyLaunchUpdateApplicationCommand launchUpdate = new CyLaunchUpdateApplicationCommand(UPDATEEXE, "Launch Update Manager");
+      		launchUpdate.EnableDefaultCheckBoxState();
+      		m_onFinishCommands.Add(launchUpdate);
       		currentCount++;
 
       		if (currentCount < 3 && SHORTCUT != string.Empty)
