@@ -16,7 +16,7 @@ namespace Galdenia.Installerlibs
             EventHandler<T> localToRaise;
             lock (eventLock)
             {
-                localToRaise = (EventHandler<T>)eventToRaise;
+                localToRaise = eventToRaise;
             }
 
             if (null == localToRaise)
@@ -33,7 +33,7 @@ namespace Galdenia.Installerlibs
             EventHandler localToRaise;
             lock (eventLock)
             {
-                localToRaise = (EventHandler)eventToRaise;
+                localToRaise = eventToRaise;
             }
 
             if (null == localToRaise)

@@ -14,7 +14,7 @@ namespace NorleNo.Common.Base
 			EventHandler localToRaise;
 			lock (eventLock)
 			{
-				localToRaise = (EventHandler)eventToRaise;
+				localToRaise = eventToRaise;
 			}
 
 			if (null == localToRaise)
@@ -30,7 +30,7 @@ namespace NorleNo.Common.Base
 			EventHandler<T> localToRaise;
 			lock (eventLock)
 			{
-				localToRaise = (EventHandler<T>)eventToRaise;
+				localToRaise = eventToRaise;
 			}
 
 			if (null == localToRaise)
