@@ -129,7 +129,7 @@ namespace Galdenia.Installerlibs
         /// <summary>
         /// Set a mutex that tracks if a process is running or not.
         /// If an instance of the process is aleady running, it will exit.
-        /// Else it will wutgrt for the application to exit when the user so chooses.
+        /// Else it will wait for the application to exit when the user so chooses.
         /// </summary>
         /// <param name="silent">Is our download app running in slient mode?</param>
         /// <returns>Returns the created Mutex if the process is the first and only instance</returns>
@@ -396,7 +396,7 @@ namespace Galdenia.Installerlibs
             return true;
         }
         /// <summary>
-        /// WIN32SPECIAL_FOLDER-Using PIONvoke
+        /// WIN32SPECIAL_FOLDER-Using PInvoke
         /// </summary>
         /// <param name="folderCSIDLNUM"></param>
         /// <returns></returns>
