@@ -319,11 +319,9 @@ namespace Galdenia.Installerlibs
 
         public void SortList()
         {
-            Dictionary<uint, CyRelease>.ValueCollection Vcoll = m_releases.Values;
-
             m_releaseSortedList.Clear();
             // First get all the release added to the list
-            foreach (CyRelease release in Vcoll)
+            foreach (CyRelease release in m_releases.Values)
             {
                     m_releaseSortedList.Add(release);
             }
