@@ -285,7 +285,7 @@ namespace Galdenia.Installerlibs
 			{
 				try
 				{
-					FileStream flS = null;
+					FileStream fileStream = null;
 					string exceptionMessage = String.Empty;
 					for (int i = 0; i < 200; i++)
 					{
@@ -293,7 +293,7 @@ namespace Galdenia.Installerlibs
 						{
 							// FileMode.Create truncates the file as soon as it opens, before the
 							// document is saved.
-							flS = File.Open(path, FileMode.Create, FileAccess.Write, FileShare.None);
+							fileStream = File.Open(path, FileMode.Create, FileAccess.Write, FileShare.None);
 							// if we haven't thrown an exception then we have it so break out of the for.
 							break;
 						}
@@ -305,7 +305,7 @@ namespace Galdenia.Installerlibs
 						}
 					}
 					// if we still don't have our filestream, then nothing we can do, we'll just have to continue on.
-					if (null == flS)
+					if (null == fileStream)
 					{
 						return;
 					}
@@ -313,12 +313,12 @@ namespace Galdenia.Installerlibs
 					m_rwLock.AcquireWriterLock(60000);
 					try
 					{
-						doc.Save(flS);
+						doc.Save(fileStream);
 					}
 					finally
 					{
 						m_rwLock.ReleaseWriterLock();
-						flS.Dispose();
+						fileStream.Dispose();
 					}
 				}
 					// When the lock times out we get the application exception.

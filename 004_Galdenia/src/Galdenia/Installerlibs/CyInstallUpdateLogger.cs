@@ -30,14 +30,14 @@ namespace Galdenia.Installerlibs
         {
             try
             {
-                WebRequest tcp = WebRequest.Create((Uri)url);
+                WebRequest request = WebRequest.Create((Uri)url);
                 if (UseProxy)
                 {
-                    tcp.Proxy = Proxy;
+                    request.Proxy = Proxy;
                 }
                 // Only the request matters; the response is not read, and any failure, including
                 // the cast, is ignored so logging never stops the install.
-                tcp.GetResponse();
+                request.GetResponse();
             }
             catch (Exception)
             {

@@ -187,20 +187,20 @@ namespace Galdenia.Installerlibs
             // The scan runs over the entry assembly, the executable that started the process, and
             // not over this library. Installers therefore expose extra entries by implementing the
             // interface in their own executable.
-            Assembly asbly = Assembly.GetEntryAssembly();
-            System.Type[] types = asbly.GetTypes();
+            Assembly assembly = Assembly.GetEntryAssembly();
+            System.Type[] types = assembly.GetTypes();
             if (types.Length != 0)
             {
                 foreach (Type type in types)
                 {
                     Type[] interfaces = type.GetInterfaces();
 
-                    foreach (Type interf in interfaces)
+                    foreach (Type interfaceType in interfaces)
                     {
                         // Types are matched by the interface's simple name only, not by namespace
                         // or assembly, and the cast below can still fail for a same-named
                         // interface.
-                        if (interf.Name == m_installerinterface)
+                        if (interfaceType.Name == m_installerinterface)
                         {
                             IBrileRaRegistry_v1 handle = null;
 
@@ -322,7 +322,7 @@ namespace Galdenia.Installerlibs
         /// </summary>
         public static RegistryKey GetProductKey(string guid)
         {
-            RegistryKey ukey = null;
+            RegistryKey productKey = null;
             string strClients = string.Empty;
             
             try
@@ -348,16 +348,16 @@ namespace Galdenia.Installerlibs
                 {
                     strClients = m_uninstallRegKey32;
                 }
-                RegistryKey ourKey = Registry.LocalMachine.OpenSubKey(strClients, true);
-                // If the uninstall root is missing, ourKey is null and the exception is swallowed.
+                RegistryKey uninstallKey = Registry.LocalMachine.OpenSubKey(strClients, true);
+                // If the uninstall root is missing, uninstallKey is null and the exception is swallowed.
                 // The caller then receives null, the same as for an unknown guid.
-                ukey = ourKey.OpenSubKey(guidwithbraces, true);
+                productKey = uninstallKey.OpenSubKey(guidwithbraces, true);
             }
             catch
             {
             }
 
-            return ukey;
+            return productKey;
         }
 
         /// <summary>
