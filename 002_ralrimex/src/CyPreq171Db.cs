@@ -527,7 +527,7 @@ namespace ralrimex
                         if (File.Exists(files[0]) && new FileInfo(files[0]).Extension == ".exe")
                         {
                             path = new FileInfo(files[0]).Directory.FullName;
-                            CyLaunchApplicationCommand appCommand = new CyLaunchApplicationCommand(EXE, path, "Launch " + ProductName + "");
+                            CyLaunchApplicationCommand appCommand = new CyLaunchApplicationCommand(EXE, path, "Launch " + ProductName);
                             m_onFinishCommands.Add(appCommand);
                         }
                     }
@@ -537,7 +537,7 @@ namespace ralrimex
                         string[] dest = new string[1];
                         string location = "";
                         string name = "";
-                        Version ver = new Version((int)0, (int)0, (int)0, (int)0);
+                        Version ver = new Version(0, 0, 0, 0);
                         SortedList sorted = new SortedList();
                         CyErr error;
                         try
@@ -585,7 +585,7 @@ namespace ralrimex
                                 if (File.Exists(dest[0]) && new FileInfo(dest[0]).Extension == ".exe")
                                 {
                                     path = new FileInfo(dest[0]).Directory.FullName;
-                                    CyLaunchApplicationCommand appCommand = new CyLaunchApplicationCommand(EXE, path, "Launch " + name + "");
+                                    CyLaunchApplicationCommand appCommand = new CyLaunchApplicationCommand(EXE, path, "Launch " + name);
                                     m_onFinishCommands.Add(appCommand);
                                     index++;
                                 }
